@@ -112,6 +112,7 @@ namespace Replay
 														 "PLAY",
 														 "PAUSE"
 														};
+		private string[] listVideoModeNames = {"1080i 50","1080p 50","2160p 50"};
 		private List<TextBlock> textTBarPercentBlocks = new List<TextBlock>();
 		private List<TextBlock> textErrorChannels = new List<TextBlock>();
 
@@ -200,7 +201,7 @@ namespace Replay
 				}
 				else
 				{
-					int unitIndex = (Channel - 1) / 2;
+					int unitIndex = ((Channel - 1) < Units[0].NumChannels) ? 0 : 1;
 					if (unitIndex < Units.Count())
 					{
 						SessionID = Units[unitIndex].SessionID.ToString();
@@ -375,6 +376,9 @@ namespace Replay
 			ShuttleIn.DialEvent += new EventHandler<nsShuttleXpress.ShuttleXpress.DialEventArgs>(Shuttle_DialEvent);
 
 			TBar.Value = 4;
+
+			comboSettingsVideoModeInput.ItemsSource = listVideoModeNames;
+			comboSettingsVideoModeOutput.ItemsSource = listVideoModeNames;
 
 			textTBarPercentBlocks.Add(textTBarPercent1);
 			textTBarPercentBlocks.Add(textTBarPercent2);
@@ -648,7 +652,10 @@ namespace Replay
 			}
 
 			// save the replay lists state
-			SaveReplayListsState();
+			if (connectionState == ConnectionState.Connected)
+			{
+				SaveReplayListsState();
+			}
 
 			DeviceControl_IPOutput(false);
 
@@ -2257,7 +2264,7 @@ namespace Replay
 				// limit the number of manual replays
 				if (CurrentReplaysList.Count > MaxReplaysInList)
 				{
-					CurrentReplaysList.RemoveAt(0);
+					CurrentReplaysList.RemoveAt(CurrentReplaysList.Count - 1);
 				}
 
 				// make sure the replays list buttons are enabled/disabled correctly

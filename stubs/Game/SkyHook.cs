@@ -1,0 +1,19 @@
+// Stand-in for the host game's keyboard hook library: the labels of the keys it reports.
+namespace SkyHook
+{
+    public enum KeyLabel
+    {
+        None,
+        Escape,
+        Space,
+        Enter,
+        Tab,
+        Backspace,
+        LeftShift,
+        RightShift,
+        LeftControl,
+        RightControl,
+        LeftAlt,
+        RightAlt
+    }
+}
