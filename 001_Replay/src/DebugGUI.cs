@@ -126,7 +126,7 @@ namespace Replay
             GUIL.LabelChar(lang["KeyInfo+Key"], DataSize);
             // The typed number is cast through byte, so only its low 8 bits are kept. For example,
             // typing 300 stores key 44.
-            ki.Key = (Win32.VirtualKeys)(byte)GUIL.I32Field((byte)ki.Key);
+            ki.Key = (ModsTagLib.Win32.VirtualKeys)(byte)GUIL.I32Field((byte)ki.Key);
             // The button shows the current key. Clicking it switches this row into capture mode
             // until a key arrives or the button is clicked again.
             if (!_registerKey)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using Path = System.IO.Path;
 using System.Reflection;
 
 using UnityEngine;
@@ -247,6 +248,8 @@ namespace Replay
             global::Replay.Replay.Load.Start();
             global::Replay.ReplayExport.Load.Start();
             global::Replay.SelectScene.Load.Start();
+            // After the export config is loaded, whose NoRenderMod sets the found mods' toggles.
+            APIController.I_Init();
         }
 
         /// <summary>
@@ -291,6 +294,11 @@ namespace Replay
         {
             KeyIO.Update();
             StateClass.Update();
+            // The mod bridges get the update of the part that runs this frame.
+            if (global::Replay.ReplayExport.Var.IsExporting) APIController.I_UpdateReplayExport();
+            else if (global::Replay.Replay.Var.IsPlaying) APIController.I_UpdateReplay();
+            else if (SceneManager.GetActiveScene().name == "scnReplayIntro") APIController.I_UpdateReplayIntro();
+            else if (KeyIO.I_Start) APIController.I_UpdateRecord();
         }
 
         protected override void TInputUpdate(double tick)
@@ -378,7 +386,7 @@ namespace Replay
         }
 
 
-        private static GUIStyle _registerKeyButton;
+        internal static GUIStyle _registerKeyButton;
         /// <summary>
         /// F2 toggles debug mode while the options GUI is drawn.
         /// </summary>

@@ -62,6 +62,7 @@ namespace UnityEngine
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
     }
 
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
@@ -95,6 +96,9 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
         public RenderMode renderMode { get; set; }
+
+        /// <summary>Layout is not computed here, so there is nothing to bring up to date.</summary>
+        public static void ForceUpdateCanvases() { }
     }
 
     public class Material : Object
@@ -110,7 +114,11 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public class SpriteRenderer : Renderer { }
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+    }
 
     public struct LayerMask
     {

@@ -94,7 +94,14 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable { }
+    public class Slider : Selectable
+    {
+        public float minValue { get; set; }
+        public float maxValue { get; set; } = 1f;
+        private float _value;
+        /// <summary>Kept inside minValue..maxValue.</summary>
+        public float value { get => _value; set => _value = System.Math.Max(minValue, System.Math.Min(maxValue, value)); }
+    }
 
     public class GridLayoutGroup : MonoBehaviour, INeedsRect { }
 

@@ -6,6 +6,19 @@ using Replay._Core;
 
 namespace Replay.Record
 {
+    /// <summary>
+    /// The recorder's own state of the run: Recording from the level's start until the planet dies,
+    /// lands on the portal, or the level is left or restarted first.
+    /// </summary>
+    internal enum CustomControllerStates
+    {
+        None,
+        Recording,
+        Failed,
+        Completed,
+        Left
+    }
+
     internal static class Var
     {
         /// <summary>

@@ -1,7 +1,7 @@
 using ModsTagLib.NewtonsoftJson.Linq;
 using Replay._Core;
 using Replay._Core.JSON;
-using Replay._Core.Language;
+using static Replay._Core.Language;
 using Replay.ReplayExport.Core;
 using Replay.ReplayExport.Static;
 using System.Collections.Generic;
@@ -315,9 +315,9 @@ namespace Replay.ReplayExport
                     {
                         case VCodecType.Soft:
                             // Soft presets are read from a block of 16 entries per video codec,
-                            // chosen by the codec's enum value; the preset index is added to the
-                            // block start.
-                            return VAEnum.VPreset[16 * (int)vc + (int)vp_s3];
+                            // chosen by the codec's enum value; the codec's own preset index is
+                            // added to the block start.
+                            return VAEnum.VPreset[16 * (int)vc + (vc == VCodec.X264 ? (int)vp_s1 : vc == VCodec.X265 ? (int)vp_s2 : (int)vp_s3)];
                         case VCodecType.Hard_qsv:
                             // Hardware presets use fixed offsets into the same table: 48 for QSV,
                             // 64 for NVENC and 80 for AMF, each block 16 entries wide.
@@ -434,9 +434,9 @@ namespace Replay.ReplayExport
                     }
                     if (GUIL.Button("设置为接近无损"))
                     {
-                        // Near-lossless value is 24 bits per pixel per frame; at 1920x1080 and 60
-                        // fps that is 2985984000, computed in int arithmetic.
-                        BitRate = Resolution.x * Resolution.y * Framerate * 24;
+                        // Near-lossless value is 24 bits per pixel per frame, capped at the
+                        // type's maximum; at 1920x1080 and 60 fps that is 2985984000, so the cap.
+                        BitRate = (int)System.Math.Min((long)Resolution.x * Resolution.y * Framerate * 24, BitRateMM.Max);
                     }
                 }
                 GUIL.EndHorizontal();
@@ -539,7 +539,7 @@ namespace Replay.ReplayExport
                             }
                             if (GUIL.Button("设置为接近无损"))
                             {
-                                BitRate = Resolution.x * Resolution.y * Framerate * 24;
+                                BitRate = (int)System.Math.Min((long)Resolution.x * Resolution.y * Framerate * 24, BitRateMM.Max);
                             }
                         }
                         break;

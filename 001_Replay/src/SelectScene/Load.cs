@@ -3,7 +3,9 @@ using ModsTagLib;
 using UnityEngine;
 using Discord;
 using ModsTagLib.Sharp;
+using System;
 using System.IO;
+using System.Linq;
 using Replay.Replay;
 using Replay._Core.SaveLoad;
 
@@ -32,7 +34,74 @@ namespace Replay.SelectScene
             _Path = ModsTagLib.Path.Combine(Starter.instance.ModEntry.Path, "ReplayExport");
         }
 
-        internal static void Awake() { }
+        /// <summary>
+        /// Joins the select scene's hooks: its Awake lists the saved replays, leaving goes back to
+        /// level select, and the load button adds a replay picked from a file panel.
+        /// </summary>
+        internal static void Awake()
+        {
+            scnReplayIntro.scnReplayIntro.OnStart = ListReplays;
+            scnReplayIntro.scnReplayIntro.OnQuit = global::Replay._Core.ReplayUtils.ExitSelectScene;
+            scnReplayIntro.scnReplayIntro.OnLoad = LoadReplay;
+        }
+
+        /// <summary>
+        /// One card per .rgf in the record save folder, newest first when UseLastWriteSort is on,
+        /// else by file name.
+        /// </summary>
+        private static void ListReplays()
+        {
+            var scene = scnReplayIntro.scnReplayIntro.Instance;
+            ReplayUIUtils.Audio.clip = scene.IntroBGM;
+            var folder = new DirectoryInfo(Record.Config.SavePath);
+            if (!folder.Exists) return;
+            var files = folder.GetFiles("*" + global::Replay._Core.ReplayUtils.ReplayGZipFile);
+            foreach (var file in Config.UseLastWriteSort ? files.OrderByDescending(f => f.LastWriteTime) : files.OrderBy(f => f.Name))
+            {
+                ReplayUIInfo card;
+                // A file that does not load gets no card; SaveLoad has logged why.
+                try { card = CreateCard(file.FullName, SaveLoad.Load(file.FullName)); }
+                catch { continue; }
+                scene.AddReplayCard(card);
+            }
+        }
+
+        /// <summary>
+        /// Picks a .rgf from the save folder and adds its card; a file that does not load is told
+        /// in the scene's popup.
+        /// </summary>
+        private static void LoadReplay()
+        {
+            var scene = scnReplayIntro.scnReplayIntro.Instance;
+            var picked = SFB.StandaloneFileBrowser.OpenFilePanel(Starter.CurrentLanguage.OptionGUI["_ReplayMod"], Record.Config.SavePath, "rgf", false);
+            if (picked.Length == 0 || string.IsNullOrEmpty(picked[0])) return;
+            try { scene.AddReplayCard(CreateCard(picked[0], SaveLoad.Load(picked[0]))); }
+            catch (Exception e) { scene.ShowPopup(e.Message, () => true, null); }
+        }
+
+        /// <summary>
+        /// The card of one replay: PlayTime (ms) as the length, Time as the recording's date in
+        /// ticks, and the start and end tiles as percentages of all tiles. Export switches the
+        /// exporter on and applies its patches before the replay plays.
+        /// </summary>
+        private static ReplayUIInfo CreateCard(string path, ReplayInfo info) => new ReplayUIInfo
+        {
+            Song = info.SongName,
+            Artist = info.AuthorName,
+            LevelLength = TimeSpan.FromMilliseconds(info.PlayTime).ToString(@"m\:ss"),
+            Time = new DateTime(info.Time),
+            StartProgress = info.StartTile * 100f / info.AllTile,
+            EndProgress = info.EndTile * 100f / info.AllTile,
+            OnPlay = () => Replay.Core.BasicMethod.Play(path, info, false),
+            OnDelete = () => File.Delete(path),
+            OnPlayExp = () =>
+            {
+                ReplayExport.Var.IsExporting = true;
+                ReplayExport.Core.BasicMethod.PrePlay();
+                Replay.Core.BasicMethod.Play(path, info, false);
+                ReplayExport.Core.BasicMethod.PostPlay();
+            }
+        };
 
         internal static void Patch(StarterPatch pch) { }
 

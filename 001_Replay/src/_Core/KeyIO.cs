@@ -41,7 +41,10 @@ namespace Replay._Core
         internal static long O_PauseTime;
         internal static long O_RunningTime;
         internal static long O_StartTime;
-        internal static double O_Multiply;
+        /// <summary>
+        /// The playback rate against the recording; the viewing tool's pitch changes it.
+        /// </summary>
+        internal static double O_Multiply = 1;
 
         private static ConcurrentQueue<SStorage_RO<VirtualKeys, KeyCode, bool>> O_CCKeys;
         #endregion
@@ -62,9 +65,6 @@ namespace Replay._Core
                 Replay.Var.Current.KeyIndex = 0;
 
                 O_KeyOffset = Replay.Var.Current.Info.KeyOffset - O_MoveViewOffset;
-                // This overwrites the value just computed, so O_KeyOffset ends up equal to
-                // O_MoveViewOffset as it was before the reset below.
-                O_KeyOffset = O_MoveViewOffset;
 
                 O_MoveViewOffset = 0;
                 O_Paused = false;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using System.IO;
+using Path = System.IO.Path;
 using ModsTagLib;
 using ModsTagLib.Time;
 using SkyHook;
@@ -83,7 +84,7 @@ namespace Replay._Core
 
         public static void ExitSelectScene()
         {
-            APIController.I_SendState(ReplayState.LoadReplaySelect);
+            APIController.I_SendState(ReplayState.ExitReplaySelect);
             SceneManager.LoadScene("scnLevelSelect", LoadSceneMode.Single);
 
         }

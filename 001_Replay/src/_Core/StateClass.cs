@@ -202,4 +202,28 @@ namespace Replay._Core
         }
 
     }
+
+    /// <summary>
+    /// The game states that StateClass detects, and the groups that Match tests against: Play_ and
+    /// NotPlay_ per kind of level, the kind alone for both, Playing and NotPlaying for every kind.
+    /// NotPlaying comes first, so it is the state until Update detects another.
+    /// </summary>
+    public enum StateEnum
+    {
+        NotPlaying,
+        Playing,
+        All,
+        CustomLevel,
+        Play_CustomLevel,
+        NotPlay_CustomLevel,
+        LevelEditor,
+        Play_LevelEditor,
+        NotPlay_LevelEditor,
+        Workshop,
+        Play_Workshop,
+        NotPlay_Workshop,
+        Official,
+        Play_Official,
+        NotPlay_Official
+    }
 }

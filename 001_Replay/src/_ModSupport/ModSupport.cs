@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 
@@ -123,12 +124,15 @@ namespace Replay._ModSupport
                                 continue;
                             }
                             it.ModEntry = _me;
+                            AddKeyViewer(_me);
                             it.Success = true;
                             // OnSuccess runs on this worker thread, not on Unity's main thread.
                             it.OnSuccess();
                         }
                         catch { }
                     }
+                    // The options tab lists the mods found so far, an empty list once nothing is.
+                    global::Replay.Functions.Menu.ReplayMenuPatches.CompatKeyViewers = m_ctrl.Where(c => c.Success).Select(c => c.ModEntry).ToList();
                     if (count == 0)
                     {
                         break;
@@ -142,11 +146,36 @@ namespace Replay._ModSupport
             ModThread.Start();
         }
 
+        /// <summary>
+        /// Registers a found mod's key toggle under its id, before the mod is listed. Its replay
+        /// input is a type of that mod (in a namespace under its id) with static OnKeyPressed,
+        /// OnKeyReleased, OnStartInputs and OnEndInputs; without one the toggle stays off (marked
+        /// "!"). A mod kept in NoRenderMod starts switched off.
+        /// </summary>
+        static void AddKeyViewer(UnityModManager.ModEntry me)
+        {
+            var id = me.Info.Id;
+            var type = AccessTools.AllTypes().FirstOrDefault(t => (t.Namespace == id || t.Namespace?.StartsWith(id + ".") == true)
+                && t.GetMethod("OnKeyPressed", AccessTools.all) != null);
+            var input = type == null ? new KeyInput(id) : new KeyInput(id, type);
+            input.Enabled = !ReplayExport.Config.NoRenderMod.Contains(id);
+            // A new dictionary, so the main thread never reads one that is being written.
+            GlobalVar.KeyToggle = new Dictionary<string, KeyInput>(GlobalVar.KeyToggle) { [id] = input };
+        }
+
         internal static ReplayState LastState => m_ls;
+
+        private static bool m_inited;
 
         // Internal use only
         internal static void I_Init()
         {
+            // Once per process: a later enable keeps the controllers and the mods already found.
+            if (m_inited)
+            {
+                return;
+            }
+            m_inited = true;
             // The lookup thread starts before the Init loop, so a controller's OnSuccess can run
             // before or during its Init.
             I_AsyncGetMod();
@@ -196,8 +225,8 @@ namespace Replay._ModSupport
             m_ls = state;
         }
         /// <summary>
-        /// Each controller gets exactly one overload per key event, chosen by its UseVirtualKey
-        /// flag.
+        /// Each controller gets the key code of every key event, and the virtual key as well when
+        /// its UseVirtualKey flag is set.
         /// </summary>
         internal static void I_SendKeyInfo(VirtualKeys vk, UnityEngine.KeyCode kc, bool p_r)
         {
@@ -207,10 +236,7 @@ namespace Replay._ModSupport
                 {
                     it.SendKeyInfo(vk, p_r);
                 }
-                else
-                {
-                    it.SendKeyInfo(kc, p_r);
-                }
+                it.SendKeyInfo(kc, p_r);
             }
         }
 
@@ -337,7 +363,7 @@ namespace Replay._ModSupport
 
     class JALibAPI : APIController
     {
-        internal JALibAPI() : base("JALib") { }
+        internal JALibAPI() : base("JALib") => UseVirtualKey = true;
 
 
         protected override void Init() { }
@@ -351,8 +377,7 @@ namespace Replay._ModSupport
         }
         protected override void SendKeyInfo(UnityEngine.KeyCode kc, bool s)
         {
-            // kc indexes a 512-entry array directly, so a KeyCode value of 512 or more throws
-            // IndexOutOfRangeException.
+            // kc indexes kcs directly; it holds every code up to 4096, which CheckKey reads there.
             JALibAPI.Patch.kcs[(int)kc] = s;
         }
 
@@ -363,7 +388,7 @@ namespace Replay._ModSupport
             /// writes them, so the other patched viewers see the keys this controller receives.
             /// </summary>
             internal static bool[] vks = new bool[256];
-            internal static bool[] kcs = new bool[512];
+            internal static bool[] kcs = new bool[4097];
 
             /// <summary>
             /// Both Bind methods look up this Harmony prefix by name, so renaming it breaks them.
@@ -399,7 +424,7 @@ namespace Replay._ModSupport
             cvs.renderMode = RenderMode.ScreenSpaceOverlay;
 
             var recttrs = obj.GetOrAddComponent<RectTransform>();
-            recttrs.anchorMax = Vector3.zero;
+            recttrs.anchorMin = Vector3.zero;
             recttrs.anchorMax = Vector3.zero;
             recttrs.anchoredPosition = Vector3.zero;
             recttrs.pivot = Vector3.zero;

@@ -7,6 +7,7 @@ using Replay._ModSupport;
 using Replay._Core;
 using Replay._Core.SaveLoad;
 using Replay.Functions.Core;
+using ReplayUtils = Replay._Core.ReplayUtils;
 using Replay.UI;
 using ModsTagLib.Unity;
 using ModsTagLib.Win32API;

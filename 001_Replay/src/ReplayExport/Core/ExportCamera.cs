@@ -361,7 +361,7 @@ namespace Replay.ReplayExport.Core
         static bool _awaked, _advanced;
         static bool _processException, _asyncException;
         static bool _cancel;
-        static int _channelCount;
+        internal static int _channelCount;
         static ConcurrentQueue<byte[]> _audioBuffer;
 
         // 视频处理
@@ -408,8 +408,6 @@ namespace Replay.ReplayExport.Core
             _awaked = true;
 
             _advanced = Config.Advanced;
-            _process = new VAProcess(Path.Combine(Starter.instance.ModEntry.Path, "global"), Path.Combine(Starter.instance.ModEntry.Path, "global"),
-                        Config.Current, AudioSettings.outputSampleRate, 192000, width, height, framerate, true, Config.HDRMode);
 
             _task = null;
 
@@ -421,8 +419,9 @@ namespace Replay.ReplayExport.Core
             _audioBuffer = new ConcurrentQueue<byte[]>();
 
             // A fixed capture framerate makes game time advance one video frame per rendered
-            // frame, however slow rendering is.
+            // frame, however slow rendering is; the conductor follows that clock meanwhile.
             Time.captureFramerate = framerate;
+            Var.IsExportingCamera = true;
 
             _drawCameraTexture = new RenderTexture(width, height, 32, SystemInfo.GetGraphicsFormat(Config.HDRMode ? UnityEngine.Experimental.Rendering.DefaultFormat.HDR :
                 UnityEngine.Experimental.Rendering.DefaultFormat.LDR), 0)
@@ -453,7 +452,8 @@ namespace Replay.ReplayExport.Core
             AddCam(ExportCamera.OverlayCam);
 
 
-            // Channel count sizes the audio buffer read each frame; Mode7point1 maps to 7 here.
+            // Channel count sizes the audio buffer read each frame and tells the audio encoder
+            // its input, so the process is made once it is known.
             _channelCount = AudioSettings.speakerMode switch
             {
                 AudioSpeakerMode.Mono => 1,
@@ -461,11 +461,13 @@ namespace Replay.ReplayExport.Core
                 AudioSpeakerMode.Quad => 4,
                 AudioSpeakerMode.Surround => 5,
                 AudioSpeakerMode.Mode5point1 => 6,
-                AudioSpeakerMode.Mode7point1 => 7,
+                AudioSpeakerMode.Mode7point1 => 8,
                 AudioSpeakerMode.Prologic => 2,
 
                 _ => 1,
             };
+            _process = new VAProcess(Path.Combine(Starter.instance.ModEntry.Path, "global"), Path.Combine(Starter.instance.ModEntry.Path, "global"),
+                        Config.Current, AudioSettings.outputSampleRate, 192000, width, height, framerate, true, Config.HDRMode);
             AudioRenderer.Start();
 
             // Official levels are paused here.
@@ -478,6 +480,7 @@ namespace Replay.ReplayExport.Core
             if (!_awaked) return;
             _awaked = false;
             Time.captureFramerate = 0;
+            Var.IsExportingCamera = false;
 
             if (_drawCameraTexture)
             {
@@ -796,7 +799,7 @@ namespace Replay.ReplayExport.Core
                 for (tmp = 0; buffers1[tmp] != null; tmp++)
                 {
                     last++;
-                    Replay.ReplayExport.Core.ExportRender.Request(buffers2[tmp], buffers1[tmp]);
+                    global::Replay.ReplayExport.Core.ExportRender.Request(buffers2[tmp], buffers1[tmp]);
                     buffers1[tmp] = null;
                 }
             }

@@ -107,11 +107,12 @@ namespace Replay.ReplayExport.Core
                 v_stream = v_stream ,
             };
 
-            // Input is raw stereo 32-bit float little-endian on stdin at the given sample rate.
+            // Input is raw 32-bit float little-endian on stdin at the given sample rate, with the
+            // channel count the audio is rendered in.
             m_aarg = string.Join(" ",
                 "-loglevel" , "quiet" , 
                 "-ar" , m_data.a_simplerate.ToString() , 
-                "-ac" , "2" , 
+                "-ac" , ExportRender._channelCount.ToString() , 
                 "-f" , "f32le" , 
                 "-max_delay" , "1000" , 
                 "-thread_queue_size" , "4096" , 

@@ -8,7 +8,7 @@ namespace Replay.ReplayExport.Patches
     {
         public static void Prefix_Update()
         {
-            Replay.ReplayExport.Core.BasicMethod.SetExportText();
+            global::Replay.ReplayExport.Core.BasicMethod.SetExportText();
             if (Var.IsPlaying && Var.IsExportingSuccess)
             {
                 // Waits Config.WaitingTime seconds after the end before finishing, so the last

@@ -1,0 +1,7 @@
+{
+  "_": {
+    "global::scrCountdown.Update": true,
+    "global::scrFailBar.DidFail": true,
+    "global::scrBarMaker.Start": false
+  }
+}

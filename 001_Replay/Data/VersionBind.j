@@ -1,0 +1,7 @@
+{
+  "VersionContents": {
+    "100": {
+      "1.0.0": true
+    }
+  }
+}
