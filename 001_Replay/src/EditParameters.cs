@@ -22,6 +22,9 @@ namespace Replay {
         /// <param name="map">Default parameters map</param>
 		public EditParameters(Dictionary<string, string> map) {
 			InitializeComponent();
+            // Mono gives every TextBox a built-in menu that it shows instead of the strip, so the
+            // "Choose file..." strip only appears once that menu is dropped.
+            tBValue.ContextMenu = null;
             foreach (string name in map.Keys)
                 lBParams.Items.Add(name);
             this.map = map;

@@ -30,6 +30,11 @@ public static partial class ModHost
             case "start":
                 Frames(3);
                 break;
+            case "level":
+                // The game alone: the level is opened and played on the beat.
+                OpenLevel();
+                Console.WriteLine($"level: {PlayLevel()}");
+                break;
             case "gui":
                 Gui(args.Skip(1).ToArray());
                 Entry.OnSaveGUI(Entry);
@@ -39,6 +44,8 @@ public static partial class ModHost
                 return 2;
         }
         Disable();
+        // The mod's lookup of other mods runs on a thread of its own until they are all found.
+        Environment.Exit(0);
         return 0;
     }
 
@@ -57,7 +64,10 @@ public static partial class ModHost
     }
 
     private static void SceneManagerStart()
-        => UnityEngine.SceneManagement.SceneManager.LoadScene("scnLevelSelect");
+    {
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += OnSceneLoaded;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("scnLevelSelect");
+    }
 
     /// <summary>
     /// Frames as the engine runs them, each followed by the loader's update call.

@@ -67,7 +67,8 @@ public class scrConductor : MonoBehaviour
     public void Update()
     {
         dspTime = AudioSettings.dspTime;
-        if (hasSongStarted && !(scrController.instance?.audioPaused ?? false))
+        // The song plays from dspTimeSong on, buffer seconds after it was started.
+        if (hasSongStarted && dspTime >= dspTimeSong && !(scrController.instance?.audioPaused ?? false))
             songposition += Time.deltaTime * song.pitch;
     }
 

@@ -143,6 +143,8 @@ namespace Replay._ModSupport
                 Starter.instance.Log.INFO("Get Mod Thread Success, Stopped and Dropped...");
                 StoppedModThread = true;
             });
+            // The lookup may never end while a mod is missing, so it must not keep the game from quitting.
+            ModThread.IsBackground = true;
             ModThread.Start();
         }
 
