@@ -404,7 +404,7 @@ namespace Replay
             GUIL.EndHorizontal();
             // Tile data is skipped when the array is empty, because the index is -1 then.
             if (package.Info.Tiles.Length > 0)
-                TileData(package.Tile, lang);
+                package.Tile = TileData(package.Tile, lang);
 
             GUIL.BeginHorizontal();
             GUIL.LabelChar(lang["Keys"] + "[", DataSize);
@@ -415,7 +415,7 @@ namespace Replay
             GUIL.EndHorizontal();
             // Key data follows the same rule as tiles: nothing is drawn when there are no keys.
             if (package.Info.Keys.Length > 0)
-                KeyData(package.Key, lang);
+                package.Key = KeyData(package.Key, lang);
 
             // From here on, the rows show values without storing edits back.
             GUIL.BeginHorizontal();

@@ -346,6 +346,7 @@ namespace Replay
         private static SelectType _select = SelectType.None;
         internal static PlayingPackage _replayinfo;
         internal static string _replaypath = "";
+        internal static string _replayerror = "";
         internal static int _replayinfo_TilesIndex, _replayinfo_KeysIndex;
         internal static bool _registerKey = false;
         private static GUIStyle _title;
@@ -526,6 +527,13 @@ namespace Replay
             GUIL.EndHorizontal();
             if (_replayinfo is null)
             {
+                // The message of the last load that failed (Select.CantFindPath or CantLoad).
+                if (_replayerror.Length != 0)
+                {
+                    GUIL.BeginHorizontal();
+                        GUIL.Label(_replayerror);
+                    GUIL.EndHorizontal();
+                }
                 GUIL.BeginHorizontal();
                 if (GUIL.Button(Lang["S5_SelectFile"]))
                 {
@@ -542,7 +550,12 @@ namespace Replay
                             {
                                 // If loading throws, the finally block still stores the path,
                                 // while _replayinfo stays null and the picker shows again.
+                                _replayerror = "";
                                 _replayinfo = new PlayingPackage(replayFile[0], SaveLoad.Load(replayFile[0]));
+                            }
+                            catch (Exception e)
+                            {
+                                _replayerror = e.Message;
                             }
                             finally
                             {

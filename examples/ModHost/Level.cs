@@ -75,28 +75,30 @@ public static partial class ModHost
     /// <summary>
     /// Plays the level in real time (the input thread stamps keys with the clock): a key goes down
     /// when the planet is offsetMs past its exit angle (a floor listed in miss is not pressed), and
-    /// up a frame later. Ends on win, fail or after the level's length.
+    /// up about 20 ms later. Ends on win, fail or after the level's length.
     /// </summary>
     public static States PlayLevel(double offsetMs = 0, params int[] miss)
     {
         const float dt = 1f / 240f;
         var clock = Stopwatch.StartNew();
         double frames = 0, limit = (LevelFloors + 8) * 60.0 / LevelBpm / dt;
-        bool down = false;
+        int held = 0;
         while (frames++ < limit)
         {
             var ctrl = scrController.instance;
             if (ctrl == null || ctrl.state == States.Won || ctrl.state == States.Fail)
                 break;
-            bool press = false;
-            if (ctrl.state == States.PlayerControl && !down && Array.IndexOf(miss, ctrl.currentSeqID) < 0)
+            // A key stays down for 5 frames (about 20 ms), long enough for the input thread to see it.
+            if (held > 0 && ++held > 5)
+                held = 0;
+            else if (held == 0 && ctrl.state == States.PlayerControl && Array.IndexOf(miss, ctrl.currentSeqID) < 0)
             {
                 double beat = 60.0 / LevelBpm;
                 double pastMs = (ctrl.chosenPlanet.angle - ctrl.chosenPlanet.targetExitAngle) / Math.PI * beat * 1000;
-                press = pastMs >= offsetMs;
+                if (pastMs >= offsetMs)
+                    held = 1;
             }
-            StandIn.SetKey(KeyCode.Space, press);
-            down = press;
+            StandIn.SetKey(KeyCode.Space, held > 0);
             Frames(1, dt);
             int wait = (int)(frames * dt * 1000 - clock.ElapsedMilliseconds);
             if (wait > 0) Thread.Sleep(wait);

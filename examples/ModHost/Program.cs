@@ -4,6 +4,12 @@
 //   mono ModHost.exe start           start, enable, run frames, disable
 //   mono ModHost.exe gui [click...]  open the options GUI; each argument is clicked in its own pass:
 //                                    a label, #n (the n-th control), #n=value (a field), F2 (the key)
+//   mono ModHost.exe play            record two runs, list them in the select scene, play one back
+//   mono ModHost.exe record          set the Record tab's save rules, play the level under each, list the saved replays
+//   mono ModHost.exe mods [id]       the Key viewers tab; with a key viewer mod id (LineKeyViewer, JipperResourcePack) installed: toggled, saved, fed a replay's keys
+//   mono ModHost.exe edit [file]     the replay file tab: a missing file, a file that is not a replay, then file (else one recorded
+//                                    here) edited (a header, a tile, a key field), saved and opened again
+//   mono ModHost.exe export          record a run, export it twice (MP4/H.264, MKV) with ffmpeg, cancel one, one without ffmpeg
 using System;
 using System.IO;
 using System.Linq;
@@ -29,6 +35,10 @@ public static partial class ModHost
         {
             case "start":
                 Frames(3);
+                // What the player sees of the start: the mod's language, its patches, its folders.
+                Console.WriteLine($"language: {Replay.Starter.CurrentLanguage.Name}");
+                Console.WriteLine($"patched methods: {PatchedMethods()}");
+                Console.WriteLine("folders: " + string.Join(", ", Directory.GetDirectories(Application.dataPath).Select(Path.GetFileName).OrderBy(n => n)));
                 break;
             case "level":
                 // The game alone: the level is opened and played on the beat.
@@ -38,6 +48,21 @@ public static partial class ModHost
             case "gui":
                 Gui(args.Skip(1).ToArray());
                 Entry.OnSaveGUI(Entry);
+                break;
+            case "record":
+                RecordJob();
+                break;
+            case "mods":
+                Mods(args.Length > 1 ? args[1] : null);
+                break;
+            case "play":
+                PlayJob();
+                break;
+            case "edit":
+                Edit(args.Length > 1 ? args[1] : null);
+                break;
+            case "export":
+                ExportJob();
                 break;
             default:
                 Console.Error.WriteLine("unknown job: " + job);
@@ -118,6 +143,12 @@ public static partial class ModHost
     public static void Disable()
     {
         Entry.Enabled = !Entry.OnToggle(Entry, false);
-        Console.WriteLine($"disabled: {Entry.Info.DisplayName} ({Entry.Info.Id})");
+        Console.WriteLine($"disabled: {Entry.Info.DisplayName} ({Entry.Info.Id}), patched methods left: {PatchedMethods()}");
     }
+
+    /// <summary>
+    /// The game's methods that Harmony has patched under the mod's id ("Replay", "*Replay" in debug mode).
+    /// </summary>
+    public static int PatchedMethods()
+        => HarmonyLib.Harmony.GetAllPatchedMethods().Count(m => HarmonyLib.Harmony.GetPatchInfo(m).Owners.Any(o => o.TrimStart('*') == "Replay"));
 }

@@ -47,9 +47,24 @@ public class AudioManager
 {
     public void StopLoadingMP3File() { }
 
+    /// <summary>The editor loads on the next frame, as the engine's scene loads do, so the caller's code after this call runs first.</summary>
     public void GoToLevelEditor()
     {
-        SceneManager.LoadScene("scnEditor");
+        var load = new GameObject("LoadLevelEditor");
+        Object.DontDestroyOnLoad(load);
+        load.AddComponent<SceneLoadNextFrame>().sceneName = "scnEditor";
+    }
+}
+
+/// <summary>Loads its scene in its first Update, then goes.</summary>
+public class SceneLoadNextFrame : MonoBehaviour
+{
+    public string sceneName;
+
+    private void Update()
+    {
+        Destroy(gameObject);
+        SceneManager.LoadScene(sceneName);
     }
 }
 
@@ -128,6 +143,8 @@ public class scnEditor : MonoBehaviour
         buttonNoFail = new GameObject("buttonNoFail").AddComponent<Button>();
         buttonNoFail.gameObject.AddComponent<Image>();
         autoImage = new GameObject("autoImage").AddComponent<Image>();
+        editorDifficultySelector = new GameObject("editorDifficultySelector").AddComponent<RectTransform>();
+        camera = new GameObject("EditorCamera").AddComponent<Camera>();
     }
 
     private void OnDestroy()

@@ -43,7 +43,8 @@ public class scrController : StateBehaviour
     private bool exitingToMainMenu;
 
     public States state => GetState() is States s ? s : States.Idle;
-    public States currentState => state;
+    /// <summary>The state as the level reports it: the editor's test play reports Idle while the player has control (the mod's hit check reads it so).</summary>
+    public States currentState => ADOBase.isLevelEditor && state == States.PlayerControl ? States.Idle : state;
     public scrCamera camy => scrCamera.instance;
 
     /// <summary>Makes the two planets (red one chosen), the fail bar, the mistakes manager and a hidden pause menu.</summary>
@@ -64,13 +65,16 @@ public class scrController : StateBehaviour
         pauseMenu = menu.AddComponent<PauseMenu>();
     }
 
-    /// <summary>Outside the editor and scnGame (which start play themselves) the level starts at the checkpoint.</summary>
+    /// <summary>
+    /// Outside the editor and scnGame (which start play themselves) the level starts at the checkpoint. The engine
+    /// runs Start before the end of the scene's first frame; a play begun by then is not undone.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start()
     {
         if (scnGame.instance == null && !ADOBase.isLevelEditor)
             Start_Rewind(GCS.checkpointNum);
-        else
+        else if (GetState() == null)
             ChangeState(States.Idle);
     }
 

@@ -208,13 +208,17 @@ namespace ModsTagLib.Unity.ModLayout
         }
 
         /// <summary>
-        /// A slider with a step button on each side; the value snaps to the step.
+        /// A slider with a step button on each side; a value moved by them snaps to the step. An
+        /// untouched value is returned as it is, so a finer or wider one typed beside it stays.
         /// </summary>
         public static double HorizontalSliderPlus(double v, LimitSlider<double> l)
         {
+            double was = v;
             if (GUILayout.Button("-", GUILayout.ExpandWidth(false))) v -= l.Step;
-            v = GUILayout.HorizontalSlider((float)v, (float)l.Min, (float)l.Max, GUILayout.Width(WSize * 20));
+            float s = GUILayout.HorizontalSlider((float)v, (float)l.Min, (float)l.Max, GUILayout.Width(WSize * 20));
+            if (s != (float)v) v = s;
             if (GUILayout.Button("+", GUILayout.ExpandWidth(false))) v += l.Step;
+            if (v == was) return v;
             if (l.Step > 0) v = l.Min + Math.Round((v - l.Min) / l.Step) * l.Step;
             return l.Clamp(v);
         }

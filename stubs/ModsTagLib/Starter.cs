@@ -60,7 +60,15 @@ namespace ModsTagLib.Unity
             modEntry.OnShowGUI = _ => Run(OpenGUI, ExceptionIn.OpenGUI);
             modEntry.OnHideGUI = _ => Run(CloseGUI, ExceptionIn.CloseGUI);
             modEntry.OnSaveGUI = _ => Run(Save, ExceptionIn.Save);
+        }
 
+        private bool m_awoken;
+
+        // Awake and Patch run once, at the first enable, after the mod's own constructor has run.
+        private void WakeUp()
+        {
+            if (m_awoken) return;
+            m_awoken = true;
             Run(Awake, ExceptionIn.Awake);
             Run(Patch, ExceptionIn.PatchMode);
         }
@@ -114,6 +122,7 @@ namespace ModsTagLib.Unity
             if (value == m_enabled) return;
             if (value)
             {
+                WakeUp();
                 Run(Pch.Patch, ExceptionIn.PatchMode);
                 Run(EnabledMod, ExceptionIn.EnabledMod);
                 StartInput();

@@ -27,7 +27,7 @@ namespace Replay.UI
         internal static void Init(PlayingPackage package)
         {
             var ui = ReplayUI.Instance; var floors = scrLevelMaker.instance.listFloors;
-            _package = package; _pitch = scrConductor.instance.song.pitch; _dragging = false; KeyIO.O_Multiply = 1;
+            _package = package; _pitch = scrConductor.instance.song.pitch; _dragging = false; KeyIO.O_Multiply = 1; KeyIO.O_MoveViewOffset = 0;
             // Listeners are replaced, so a restart of the same level does not stack them.
             Bind(ui.Back10s, () => Move(-10)); Bind(ui.Go10s, () => Move(10)); Bind(ui.Pause, TogglePause);
             Bind(ui.PitchDown, () => ChangePitch(-0.1)); Bind(ui.PitchUp, () => ChangePitch(0.1));

@@ -64,9 +64,11 @@ namespace Replay._Core
                 O_StartTime = GT.I_Tick();
                 Replay.Var.Current.KeyIndex = 0;
 
+                // Start runs on every frame of the countdown's last beat, so the move offset is
+                // kept for the run; the viewing tool sets it on each move and clears it at a
+                // replay's first start.
                 O_KeyOffset = Replay.Var.Current.Info.KeyOffset - O_MoveViewOffset;
 
-                O_MoveViewOffset = 0;
                 O_Paused = false;
                 O_PauseTime = 0;
 

@@ -124,15 +124,15 @@ namespace Replay._ModSupport
                                 continue;
                             }
                             it.ModEntry = _me;
-                            AddKeyViewer(_me);
                             it.Success = true;
                             // OnSuccess runs on this worker thread, not on Unity's main thread.
                             it.OnSuccess();
                         }
                         catch { }
                     }
-                    // The options tab lists the mods found so far, an empty list once nothing is.
-                    global::Replay.Functions.Menu.ReplayMenuPatches.CompatKeyViewers = m_ctrl.Where(c => c.Success).Select(c => c.ModEntry).ToList();
+                    // The options tab lists the key viewers found so far (those whose OnSuccess gave
+                    // them a key toggle), an empty list while none is.
+                    global::Replay.Functions.Menu.ReplayMenuPatches.CompatKeyViewers = m_ctrl.Where(c => c.Success && GlobalVar.KeyToggle.ContainsKey(c.Name)).Select(c => c.ModEntry).ToList();
                     if (count == 0)
                     {
                         break;
@@ -149,20 +149,14 @@ namespace Replay._ModSupport
         }
 
         /// <summary>
-        /// Registers a found mod's key toggle under its id, before the mod is listed. Its replay
-        /// input is a type of that mod (in a namespace under its id) with static OnKeyPressed,
-        /// OnKeyReleased, OnStartInputs and OnEndInputs; without one the toggle stays off (marked
-        /// "!"). A mod kept in NoRenderMod starts switched off.
+        /// Gives a found key viewer its toggle: the replay's keys go to the static callbacks of
+        /// replayInput (KeyInput). A mod kept in NoRenderMod starts switched off.
         /// </summary>
-        static void AddKeyViewer(UnityModManager.ModEntry me)
+        protected void AddKeyInput(Type replayInput)
         {
-            var id = me.Info.Id;
-            var type = AccessTools.AllTypes().FirstOrDefault(t => (t.Namespace == id || t.Namespace?.StartsWith(id + ".") == true)
-                && t.GetMethod("OnKeyPressed", AccessTools.all) != null);
-            var input = type == null ? new KeyInput(id) : new KeyInput(id, type);
-            input.Enabled = !ReplayExport.Config.NoRenderMod.Contains(id);
+            var input = new KeyInput(Name, replayInput) { Enabled = !ReplayExport.Config.NoRenderMod.Contains(Name) };
             // A new dictionary, so the main thread never reads one that is being written.
-            GlobalVar.KeyToggle = new Dictionary<string, KeyInput>(GlobalVar.KeyToggle) { [id] = input };
+            GlobalVar.KeyToggle = new Dictionary<string, KeyInput>(GlobalVar.KeyToggle) { [Name] = input };
         }
 
         internal static ReplayState LastState => m_ls;
@@ -434,6 +428,7 @@ namespace Replay._ModSupport
 
         protected override void OnSuccess()
         {
+            AddKeyInput(typeof(JipperResourcePack.Keyviewer.KeyViewer));
             Bind();
         }
 
@@ -564,6 +559,7 @@ namespace Replay._ModSupport
 
         protected override void OnSuccess()
         {
+            AddKeyInput(typeof(LineKeyViewer.KeyInputManager));
             Bind();
         }
 

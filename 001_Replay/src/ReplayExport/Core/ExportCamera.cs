@@ -543,8 +543,9 @@ namespace Replay.ReplayExport.Core
                     VAProcess.VADatas datas = _process.Data;
                     string endpath = basePath + datas.v_storage.ToString();
                     ModsTagLib.Path path = new ModsTagLib.Path(endpath, true);
-                    Output(Path.Combine(Config.SavePath, path[path.Count - 1]));
+                    // Free reads the replay that Output's return to the menu clears, so it runs first.
                     Free();
+                    Output(Path.Combine(Config.SavePath, path[path.Count - 1]));
                 }
                 return;
             }

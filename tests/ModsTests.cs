@@ -1,0 +1,48 @@
+using System.IO;
+using System.Linq;
+using Replay;
+using Xunit;
+using ExportConfig = Replay.ReplayExport.Config;
+
+namespace Tests
+{
+    /// <summary>
+    /// Other mods' key viewers as the loader hands them to the mod: the Key viewers tab and the
+    /// replay's keys the viewer is given.
+    /// </summary>
+    public class ModsTests
+    {
+        private const string Viewer = "LineKeyViewer";
+
+        [Fact]
+        public void KeyViewersTab_ListsAFoundViewer_WhoseToggleMovesItInAndOutOfNoRenderMod_AndIsSaved()
+        {
+            Mod.Load();
+            string file = Path.Combine(ModHost.Entry.Path, "Data_ReplayExport", "Config.json");
+            string saved = File.Exists(file) ? File.ReadAllText(file) : null;
+            var before = ExportConfig.NoRenderMod.ToList();
+            var entry = ModHost.AddMod(Viewer);
+            try
+            {
+                Assert.Matches(@"\[#\d+ x\] +\| LineKeyViewer", ModHost.KeyViewersTab(Viewer));
+                Assert.Matches(@"\[#\d+  \] +\| LineKeyViewer", ModHost.KeyViewersTab(Viewer, true));
+                ModHost.Entry.OnSaveGUI(ModHost.Entry);
+                Assert.Contains(Viewer, ModHost.SavedNoRenderMod());
+                ModHost.KeyViewersTab(Viewer, true);
+                ModHost.Entry.OnSaveGUI(ModHost.Entry);
+                Assert.DoesNotContain(Viewer, ModHost.SavedNoRenderMod());
+            }
+            finally
+            {
+                ModHost.RemoveMod(entry);
+                ExportConfig.NoRenderMod = before;
+                if (GlobalVar.KeyToggle.TryGetValue(Viewer, out var toggle))
+                    toggle.Enabled = !before.Contains(Viewer);
+                if (saved == null)
+                    File.Delete(file);
+                else
+                    File.WriteAllText(file, saved);
+            }
+        }
+    }
+}
