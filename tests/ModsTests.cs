@@ -44,5 +44,24 @@ namespace Tests
                     File.WriteAllText(file, saved);
             }
         }
+
+        [Fact]
+        public void PlayingARecordedReplay_SendsItsKeysToTheViewersCallbacks()
+        {
+            Mod.Load();
+            var entry = ModHost.AddMod(Viewer);
+            try
+            {
+                Assert.Contains(Viewer, ModHost.KeyViewersTab(Viewer));
+                var (recorded, got) = ModHost.PlayToViewer(Viewer);
+                Assert.True(recorded > 0);
+                Assert.Equal($"Space x{recorded}", string.Join(", ", got.Select(k => $"{k.Key} x{k.Value}")));
+                Assert.Empty(ModHost.ViewerKeys(Viewer).held);
+            }
+            finally
+            {
+                ModHost.RemoveMod(entry);
+            }
+        }
     }
 }

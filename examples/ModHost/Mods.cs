@@ -107,7 +107,7 @@ public static partial class ModHost
             BuildReplayUI();
         var shown = new StringWriter();
         StandIn.GuiOut = shown;
-        Gui("Record");
+        Gui("#1");
         StandIn.GuiOut = null;
         var folder = shown.ToString().Split('\n').First(l => l.StartsWith("Save folder: ")).Substring(13).Trim();
         Directory.CreateDirectory(folder);
@@ -126,11 +126,14 @@ public static partial class ModHost
             // Listed by name, the newest last.
             Cards().Last().Play.onClick.Invoke();
             RunReal(8);
+            // The last key is sent on the frames after the win.
             RunReal(0.2, false);
-            Console.WriteLine("DBG " + string.Join(",", ViewerKeys(id).presses.Select(k => $"{k.Key} x{k.Value}")) + " state " + scrController.instance?.state);
+            // Quit to the select scene, and leave it (Escape) for the level select.
             scrController.instance.QuitToMainMenu();
             Frames(90);
-            SceneManager.LoadScene("scnLevelSelect");
+            StandIn.SetKey(KeyCode.Escape, true);
+            Frames(1);
+            StandIn.SetKey(KeyCode.Escape, false);
             Frames(1);
             return (SaveLoad.Load(file).Keys.Count(k => k.Key == VirtualKeys.SPACE && k.P_R), ViewerKeys(id).presses);
         }

@@ -100,7 +100,7 @@ public static partial class ModHost
     /// The select scene: the card list, its card prefab (ReplayViewCard and its labels and
     /// buttons), the titles and the popup; the scene's script wakes up last and lists the replays.
     /// </summary>
-    private static void OnPlaySceneLoaded(Scene scene, LoadSceneMode mode)
+    public static void OnPlaySceneLoaded(Scene scene, LoadSceneMode mode)
     {
         if (scene.name == "scnGame" || scene.name == "scnEditor")
             new GameObject("PlayLog").AddComponent<PlayLog>();
@@ -183,26 +183,41 @@ public static partial class ModHost
     }
 
     /// <summary>
-    /// Clicks the switch on the Record tab's line that holds label when it shows on != wanted.
+    /// The line of options tab #tab (1 Record, 2 Replay) that holds label.
     /// </summary>
-    private static void SetRecordSwitch(string label, bool on)
+    private static string TabLine(int tab, string label)
     {
         var text = new StringWriter();
         StandIn.GuiOut = text;
-        Gui("#1");
-        var line = text.ToString().Split('\n').Last(l => l.Contains(label));
-        if (line.Contains(" ON]") != on)
-            Gui("#1", line.Substring(line.IndexOf("[#") + 1, line.IndexOf(' ') - line.IndexOf("[#") - 1));
+        Gui("#" + tab);
         StandIn.GuiOut = null;
+        return text.ToString().Split('\n').Last(l => l.Contains(label));
+    }
+
+    /// <summary>
+    /// Clicks the Record tab's switch on the line that holds label when it shows on != wanted.
+    /// </summary>
+    private static void SetRecordSwitch(string label, bool on)
+    {
+        var line = TabLine(1, label);
+        if (line.Contains(" ON]") != on)
+        {
+            StandIn.GuiOut = TextWriter.Null;
+            Gui("#1", line.Substring(line.IndexOf("[#") + 1, line.IndexOf(' ') - line.IndexOf("[#") - 1));
+            StandIn.GuiOut = null;
+        }
         Entry.OnSaveGUI(Entry);
     }
 
     public static void PlayJob()
     {
+        SceneManager.sceneLoaded -= OnPlaySceneLoaded;
         SceneManager.sceneLoaded += OnPlaySceneLoaded;
         var replayUI = BuildReplayUI();
         SetRecordSwitch("Save every play", true);
-        var folder = new DirectoryInfo(Path.Combine(Application.dataPath, "Replays"));
+        var folder = new DirectoryInfo(TabLine(1, "Save folder: ").Substring("Save folder: ".Length).Trim());
+        // The cards are in file name (recording) order, or newest first with this switch on.
+        bool newestFirst = TabLine(2, "Sort replays by last write time").Contains(" ON]");
         var before = folder.Exists ? folder.GetFiles("*.rgf").Select(f => f.FullName).ToList() : new List<string>();
 
         // Two runs: one on the beat, one 30 ms late.
@@ -229,13 +244,13 @@ public static partial class ModHost
         Console.WriteLine($"scene: {SceneManager.GetActiveScene().name}");
         PrintCards();
 
-        // The first card (the run on the beat) plays back in the editor.
+        // The card of the late run plays back in the editor.
         PlayLog.Clear();
-        Cards().First().Play.onClick.Invoke();
+        (newestFirst ? Cards().First() : Cards().Last()).Play.onClick.Invoke();
         RunReal(8);
-        RunReal(0.1, false);
+        RunReal(0.3, false);
         Console.WriteLine($"played in {SceneManager.GetActiveScene().name}: {scrController.instance?.state} on tile {scrController.instance?.currentSeqID}");
-        Compare(recorded[0].keys, recorded[0].hits, 0);
+        Compare(recorded[1].keys, recorded[1].hits, 0);
 
         // Again, paused for half a second on the way, then moved to tile 4.
         PlayLog.Clear();
@@ -253,12 +268,11 @@ public static partial class ModHost
         PlayLog.Clear();
         replayUI.PositionSlider.value = 4;
         replayUI.PositionSlider.GetComponent<ReplaySlider>().OnPointerUp(null);
-        var K = typeof(Replay.Starter).Assembly.GetType("Replay._Core.KeyIO");
-        for (int k = 0; k < 80; k++) { RunReal(0.02, false); if (k < 70) continue; Console.WriteLine($"DBG {scrController.instance?.state} pos {scrConductor.instance?.songposition:0.000} keys {PlayLog.Keys.Count} force {ModsTagLib.Unity.InputManager.GetForce(VirtualKeys.SPACE)} " + string.Join(" ", new[]{"O_KeyOffset","O_RunningTime","O_Start","O_Paused","StartTime","O_StartTime"}.Select(n => n + "=" + K.GetField(n, (System.Reflection.BindingFlags)(-1)).GetValue(null)))); }
         RunReal(8);
-        RunReal(0.1, false);
+        RunReal(0.3, false);
         Console.WriteLine($"moved to tile 4, played: {scrController.instance?.state} on tile {scrController.instance?.currentSeqID}");
-        Compare(recorded[0].keys, recorded[0].hits, 4);
+        // The keys before the new tile are all due at the key clock's start and come as one burst.
+        Compare(recorded[1].keys, recorded[1].hits, 4);
 
         // The pause menu's quit leaves playback for the select scene.
         scrController.instance.QuitToMainMenu();
@@ -283,11 +297,12 @@ public static partial class ModHost
 
     /// <summary>
     /// Prints the recorded and the replayed Space presses and judgements from floor on (the song
-    /// position of a press within 20 ms counts as the same time).
+    /// position of a press within 20 ms counts as the same time; the floor's own press may come a
+    /// little before its entry time).
     /// </summary>
     private static void Compare(List<double> keys, List<(int seq, HitMargin margin)> hits, int floor)
     {
-        double from = floor * 60000 / LevelBpm;
+        double from = floor * 60000 / LevelBpm - 100;
         var rec = keys.Where(k => k >= from).ToList();
         var got = PlayLog.Keys.Where(k => k >= from).ToList();
         for (int i = 0; i < Math.Max(rec.Count, got.Count); i++)
