@@ -69,8 +69,6 @@ public static partial class ModHost
                 return 2;
         }
         Disable();
-        // The mod's lookup of other mods runs on a thread of its own until they are all found.
-        Environment.Exit(0);
         return 0;
     }
 
