@@ -5,10 +5,7 @@ namespace ADOFAI.Editor
 {
     public enum KeyModifier
     {
-        None,
-        Shift,
-        Control,
-        Alt
+        None
     }
 }
 

@@ -157,7 +157,6 @@ public enum WipeDirection
 
 public enum HitSound
 {
-    Kick,
     Shaker
 }
 

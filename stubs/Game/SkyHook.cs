@@ -3,17 +3,5 @@ namespace SkyHook
 {
     public enum KeyLabel
     {
-        None,
-        Escape,
-        Space,
-        Enter,
-        Tab,
-        Backspace,
-        LeftShift,
-        RightShift,
-        LeftControl,
-        RightControl,
-        LeftAlt,
-        RightAlt
     }
 }

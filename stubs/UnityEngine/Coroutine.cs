@@ -14,13 +14,6 @@ namespace UnityEngine
     /// <summary>Resumed in the coroutine step of the frame (after Update), even the frame it was yielded in.</summary>
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        private readonly float _until;
-        public WaitForSeconds(float seconds) { _until = Time.time + seconds; }
-        internal override bool keepWaiting => Time.time < _until;
-    }
-
     public sealed class WaitUntil : YieldInstruction
     {
         private readonly Func<bool> _predicate;
@@ -29,11 +22,7 @@ namespace UnityEngine
     }
 
     /// <summary>Scene loads here finish at once, so an operation is always done.</summary>
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone => true;
-        public float progress => 1f;
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     // Waits while the condition holds (a tween's WaitForCompletion).
     internal sealed class WaitWhile : YieldInstruction

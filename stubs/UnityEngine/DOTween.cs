@@ -80,7 +80,7 @@ namespace DG.Tweening
     {
         Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
         InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo,
-        InCirc, OutCirc, InOutCirc, InBack, OutBack, InOutBack
+        InCirc, OutCirc, InOutCirc, InBack, OutBack
     }
 
     public abstract class Tween
@@ -89,18 +89,17 @@ namespace DG.Tweening
         internal Ease ease = Ease.OutQuad;
         internal bool unscaled, begun, completed, killed;
         internal object target;
-        internal TweenCallback onComplete, onKill, onUpdate;
+        internal TweenCallback onComplete, onKill;
 
         internal virtual void Begin() { }
         internal abstract void Apply(float position);
 
-        /// <summary>Moves to time t (up to the duration): sets the value, calls OnUpdate, and OnComplete once at the end.</summary>
+        /// <summary>Moves to time t (up to the duration): sets the value, and calls OnComplete once at the end.</summary>
         internal void Goto(float t)
         {
             if (!begun) { begun = true; Begin(); }
             elapsed = Math.Min(t, duration);
             Apply(EaseManager.Evaluate(ease, duration > 0 ? elapsed / duration : 1f));
-            onUpdate?.Invoke();
             if (elapsed >= duration && !completed)
             {
                 completed = true;
@@ -187,7 +186,6 @@ namespace DG.Tweening
         public static T SetEase<T>(this T t, Ease ease) where T : Tween { t.ease = ease; return t; }
         public static T SetTarget<T>(this T t, object target) where T : Tween { t.target = target; return t; }
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
         public static T OnKill<T>(this T t, TweenCallback action) where T : Tween { t.onKill = action; return t; }
         public static Sequence Append(this Sequence s, Tween t) { s.Add(t, t.duration); return s; }
         public static Sequence AppendInterval(this Sequence s, float interval) { s.Add(null, interval); return s; }

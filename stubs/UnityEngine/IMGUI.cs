@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
-    public enum EventType { MouseDown = 0, MouseUp = 1, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }
+    public enum EventType { KeyDown = 4, KeyUp = 5, Repaint = 7 }
 
     public class Event
     {
@@ -17,7 +17,7 @@ namespace UnityEngine
         public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold }
 
     public class GUIStyleState
     {
@@ -31,7 +31,6 @@ namespace UnityEngine
         public GUIStyleState focused { get; set; } = new GUIStyleState();
         public GUIStyleState active { get; set; } = new GUIStyleState();
         public FontStyle fontStyle { get; set; }
-        public int fontSize { get; set; }
         public bool richText { get; set; } = true;
 
         public GUIStyle() { }
@@ -43,7 +42,6 @@ namespace UnityEngine
             focused = new GUIStyleState { textColor = other.focused.textColor };
             active = new GUIStyleState { textColor = other.active.textColor };
             fontStyle = other.fontStyle;
-            fontSize = other.fontSize;
             richText = other.richText;
         }
     }
@@ -52,15 +50,12 @@ namespace UnityEngine
     {
         public GUIStyle label { get; set; } = new GUIStyle();
         public GUIStyle button { get; set; } = new GUIStyle();
-        public GUIStyle toggle { get; set; } = new GUIStyle();
-        public GUIStyle textField { get; set; } = new GUIStyle();
         public GUIStyle box { get; set; } = new GUIStyle();
     }
 
     public static class GUI
     {
         public static GUISkin skin { get; set; } = new GUISkin();
-        public static Color color { get; set; } = Color.white;
     }
 
     /// <summary>Sizes are taken and ignored: nothing is laid out here.</summary>

@@ -1,41 +1,31 @@
-// Stand-in for the Unity engine: input, as the host sets it through StandIn.SetKey / SetAxis.
+// Stand-in for the Unity engine: input, as the host sets it through StandIn.SetKey.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>GetKey follows SetKey at once; GetKeyDown / GetKeyUp hold from the next Frame until the one after.</summary>
+    /// <summary>GetKey follows SetKey at once; GetKeyDown holds from the next Frame until the one after.</summary>
     public static class Input
     {
         private static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
-        private static HashSet<KeyCode> _down = new HashSet<KeyCode>(), _up = new HashSet<KeyCode>();
-        private static HashSet<KeyCode> _nextDown = new HashSet<KeyCode>(), _nextUp = new HashSet<KeyCode>();
-        internal static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
+        private static HashSet<KeyCode> _down = new HashSet<KeyCode>();
+        private static HashSet<KeyCode> _nextDown = new HashSet<KeyCode>();
 
-        public static bool anyKey => Held.Count > 0;
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => _up.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => Axes.TryGetValue(axisName, out var v) ? v : 0f;
+        public static float GetAxis(string axisName) => 0f;
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
         internal static void Set(KeyCode key, bool down)
         {
-            if (down ? Held.Add(key) : Held.Remove(key)) (down ? _nextDown : _nextUp).Add(key);
+            if ((down ? Held.Add(key) : Held.Remove(key)) && down) _nextDown.Add(key);
         }
 
         internal static void NextFrame()
         {
             (_down, _nextDown) = (_nextDown, _down);
-            (_up, _nextUp) = (_nextUp, _up);
             _nextDown.Clear();
-            _nextUp.Clear();
-        }
-
-        internal static void Clear()
-        {
-            Held.Clear(); _down.Clear(); _up.Clear(); _nextDown.Clear(); _nextUp.Clear(); Axes.Clear();
         }
     }
 

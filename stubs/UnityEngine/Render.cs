@@ -6,20 +6,20 @@ using UnityEngine.Experimental.Rendering;
 
 namespace UnityEngine.Experimental.Rendering
 {
-    public enum GraphicsFormat { None = 0, R8G8B8A8_SRGB = 8, R8G8B8A8_UNorm = 4, R16G16B16A16_SFloat = 48, R32G32B32A32_SFloat = 52 }
+    public enum GraphicsFormat { R8G8B8A8_SRGB = 8, R16G16B16A16_SFloat = 48 }
     public enum DefaultFormat { LDR, HDR }
-    [Flags] public enum TextureCreationFlags { None = 0, MipChain = 1 }
+    [Flags] public enum TextureCreationFlags { None = 0 }
 }
 
 namespace UnityEngine.TextCore.LowLevel
 {
-    public enum GlyphRenderMode { SMOOTH_HINTED = 4121, SMOOTH = 4117, RASTER_HINTED = 4105, RASTER = 4101, SDF = 4134, SDFAA_HINTED = 4169, SDFAA = 4165 }
+    public enum GlyphRenderMode { SDFAA = 4165 }
 }
 
 namespace UnityEngine
 {
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum SpriteMeshType { FullRect, Tight }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum SpriteMeshType { Tight }
 
     public static class SystemInfo
     {
@@ -40,7 +40,6 @@ namespace UnityEngine
         internal int BytesPerPixel => graphicsFormat switch
         {
             GraphicsFormat.R16G16B16A16_SFloat => 8,
-            GraphicsFormat.R32G32B32A32_SFloat => 16,
             _ => 4,
         };
 
@@ -103,10 +102,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
             => Create(texture, rect, pivot);

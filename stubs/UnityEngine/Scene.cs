@@ -6,7 +6,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
@@ -28,8 +28,7 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>
         /// Single: the objects of every loaded scene (not kept by DontDestroyOnLoad) are destroyed and the new
-        /// scene becomes the active one. Additive: the loaded scenes stay, and so does the active one.
-        /// Then sceneLoaded is raised.
+        /// scene becomes the active one. Then sceneLoaded is raised.
         /// </summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
@@ -55,13 +54,6 @@ namespace UnityEngine.SceneManagement
         {
             foreach (var g in StandIn.objects.Where(g => g.transform.parent == null && which(g)).ToArray())
                 if (!g.destroyed) g.Kill();
-        }
-
-        internal static void Reset()
-        {
-            activeName = "";
-            loaded.Clear();
-            loaded.Add("");
         }
     }
 }

@@ -17,9 +17,6 @@ namespace UnityEngine
         /// <summary>Where IMGUI passes print (null: the console).</summary>
         public static TextWriter GuiOut { get; set; }
 
-        /// <summary>The exit code given to Application.Quit, null until it is called.</summary>
-        public static int? QuitCode { get; set; }
-
         /// <summary>Every live game object of the loaded scenes (and DontDestroyOnLoad), in creation order.</summary>
         public static IEnumerable<GameObject> AllObjects => objects.ToArray();
 
@@ -78,9 +75,6 @@ namespace UnityEngine
         /// <summary>Holds or releases a key (mouse buttons are KeyCode.Mouse0..).</summary>
         public static void SetKey(KeyCode key, bool down) => Input.Set(key, down);
 
-        /// <summary>The value Input.GetAxis / GetAxisRaw give for the axis (0 until set).</summary>
-        public static void SetAxis(string axisName, float value) => Input.Axes[axisName] = value;
-
         /// <summary>The next IMGUI pass gets a KeyDown event for this key.</summary>
         public static void KeyEvent(KeyCode key) => Imgui.Keys.Enqueue(key);
 
@@ -95,21 +89,5 @@ namespace UnityEngine
 
         /// <summary>Queues a value for the text field or slider (parsed) numbered index in its pass.</summary>
         public static void Enter(int index, string value) => Imgui.Actions.Enqueue(new KeyValuePair<int, string>(index, value));
-
-        /// <summary>Destroys every object and drops tweens, coroutines, queued input and clicks; time starts again.</summary>
-        public static void Reset()
-        {
-            foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parent == null) g.Kill();
-            objects.Clear();
-            destroyQueue.Clear();
-            coroutines.Clear();
-            DG.Tweening.DOTween.Active.Clear();
-            Input.Clear();
-            Imgui.Actions.Clear();
-            Imgui.Keys.Clear();
-            Time.Reset();
-            SceneManagement.SceneManager.Reset();
-            QuitCode = null;
-        }
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum AtlasPopulationMode { Static, Dynamic }
+    public enum AtlasPopulationMode { Dynamic }
 
     public class TMP_FontAsset : Object
     {

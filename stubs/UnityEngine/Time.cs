@@ -27,15 +27,6 @@ namespace UnityEngine
             time += deltaTime;
             frameCount++;
         }
-
-        internal static void Reset()
-        {
-            unscaledTimeAsDouble = 0;
-            time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
-            frameCount = 0;
-            timeScale = 1f;
-            captureFramerate = 0;
-        }
     }
 
     public static class Application
@@ -47,11 +38,10 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0.0";
         public static string productName { get; set; } = "Game";
 
-        /// <summary>Nothing to close here: the code is kept in StandIn.QuitCode for the host.</summary>
+        /// <summary>Nothing to close here: the call is logged.</summary>
         public static void Quit(int exitCode)
         {
             Debug.Log("Application.Quit(" + exitCode + ")");
-            StandIn.QuitCode = exitCode;
         }
     }
 
@@ -61,7 +51,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -69,20 +59,12 @@ namespace UnityEngine
         public static CursorLockMode lockState { get; set; }
     }
 
-    public enum SystemLanguage
-    {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese,
-        Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian,
-        Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish,
-        Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
-    }
+    public enum SystemLanguage { English, French, Japanese, Korean }
 
     /// <summary>Writes to the console.</summary>
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception exception) => Console.Error.WriteLine(exception);
     }
 }

@@ -25,7 +25,6 @@ namespace UnityModManagerNet
         {
             public string Id { get; set; }
             public string DisplayName { get; set; }
-            public string Version { get; set; }
         }
 
         public class ModEntry
