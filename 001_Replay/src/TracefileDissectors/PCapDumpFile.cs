@@ -119,8 +119,11 @@ namespace Replay.TracefileDissectors {
 
                 RecordHeader = header;
 
-                // The bytes read are capped at MaxPacketLength even when the record claims more.
+                // The bytes read are capped at MaxPacketLength even when the record claims more;
+                // the rest is skipped, so the next record header is read where it starts.
                 Record = ReadRecord(Math.Min(header.RecordLength, GlobalHeader.MaxPacketLength));
+                if (header.RecordLength > GlobalHeader.MaxPacketLength)
+                    ReadRecord(header.RecordLength - GlobalHeader.MaxPacketLength);
             } catch (Exception ex) {
                 mStreamException = ex;
                 if (!(ex is EndOfStreamException || ex is IOException || ex is ObjectDisposedException))
