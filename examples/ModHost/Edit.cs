@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 public static partial class ModHost
 {
@@ -19,7 +18,7 @@ public static partial class ModHost
     {
         bool recorded = path == null;
         if (recorded)
-            path = EditRecord();
+            path = RecordReplay();
         Console.WriteLine("replay: " + path);
 
         var missing = Path.Combine(Path.GetDirectoryName(path), "missing.rgf");
@@ -47,7 +46,7 @@ public static partial class ModHost
     /// </summary>
     public static string EditReplay(string path)
     {
-        var folder = EditGui("#1").Split('\n').First(l => l.StartsWith("Save folder: ")).Substring(13).Trim();
+        var folder = RecordSaveFolder;
         EditOpenDebug(path, tab =>
         {
             long time = long.Parse(Regex.Match(tab, @"(?m)^Time \| #\d+\{(-?\d+)\}").Groups[1].Value);
@@ -86,7 +85,7 @@ public static partial class ModHost
         => int.Parse(Regex.Match(tab, @"(?m)^" + Regex.Escape(label) + @" \|.*#(\d+)\{").Groups[1].Value);
 
     /// <summary>
-    /// Gui with the actions (#1 is the Record tab, #5 the replay file tab); returns the last pass
+    /// Gui with the actions (#5 is the replay file tab); returns the last pass
     /// drawn, without the tab bar.
     /// </summary>
     private static string EditGui(params string[] actions)
@@ -105,28 +104,5 @@ public static partial class ModHost
         var pass = shown.ToString();
         pass = pass.Substring(pass.LastIndexOf("Base With Replay"));
         return string.Join("\n", pass.Split('\n').Skip(3).SkipWhile(string.IsNullOrWhiteSpace));
-    }
-
-    /// <summary>
-    /// Plays the level once with the Record tab's "Save every play" on (as it was after) and
-    /// returns the replay it saved.
-    /// </summary>
-    private static string EditRecord()
-    {
-        var tab = EditGui("#1");
-        var folder = tab.Split('\n').First(l => l.StartsWith("Save folder: ")).Substring(13).Trim();
-        var every = Regex.Match(tab, @"\[#(\d+) (ON|OFF)\] \| Save every play");
-        if (every.Groups[2].Value == "OFF")
-            EditGui("#" + every.Groups[1].Value);
-        var before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
-        OpenLevel();
-        Console.WriteLine($"played: {PlayLevel()}");
-        // The save waits in the conductor's update until the input thread holds no key.
-        Frames(30);
-        SceneManager.LoadScene("scnLevelSelect");
-        Frames(2);
-        if (every.Groups[2].Value == "OFF")
-            EditGui("#1", "#" + every.Groups[1].Value);
-        return Directory.GetFiles(folder, "*.rgf").Except(before).Single();
     }
 }

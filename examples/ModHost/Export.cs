@@ -24,16 +24,9 @@ public static partial class ModHost
         var ui = ExportSetup();
 
         // One run of the level, saved by the "every play" rule.
-        SetRecordSwitch("every play", true);
-        var saves = new DirectoryInfo(Path.Combine(Application.dataPath, "Replays"));
-        var before = saves.Exists ? saves.GetFiles("*.rgf").Select(f => f.FullName).ToArray() : new string[0];
-        OpenLevel();
-        Console.WriteLine($"record: {PlayLevel()}");
-        RunReal(0.1, false);
-        var file = saves.GetFiles("*.rgf").Select(f => f.FullName).Except(before).Single();
+        var file = RecordReplay();
         var info = Replay._Core.SaveLoad.SaveLoad.Load(file);
         Console.WriteLine($"replay: {Path.GetFileName(file)}, {info.PlayTime / 1000.0:0.00} s");
-        SetRecordSwitch("every play", false);
 
         // The Export tab: the folder, the advanced settings, a small size and 30 fps.
         Directory.CreateDirectory(ExportFolder);
@@ -158,54 +151,30 @@ public static partial class ModHost
     /// </summary>
     public static string ExportTab(params string[] actions)
     {
-        var shown = new StringWriter();
-        StandIn.GuiOut = shown;
-        try
+        var tab = GuiTab(3, actions.Select(a => (Action<string>)(shown => ExportInput(shown, a))).ToArray());
+        Entry.OnSaveGUI(Entry);
+        return tab;
+    }
+
+    /// <summary>One ExportTab action, found in what the tab has shown.</summary>
+    private static void ExportInput(string shown, string action)
+    {
+        var m = Regex.Match(action, @"^([^=#]+)(?:#(\d+))?(?:=(.*))?$");
+        string label = m.Groups[1].Value;
+        int n = m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 1;
+        // A button is clicked by its text; a labelled control by its number.
+        var line = shown.Split('\n').LastOrDefault(l => l.Contains(label + " |") || l.Contains(label + " | "));
+        if (line == null)
         {
-            Entry.OnShowGUI(Entry);
-            StandIn.OnGUI(() => Entry.OnGUI(Entry));
-            // The tab's button, unless it is the open one ("[Export]").
-            var tabButton = Regex.Match(shown.ToString(), @"\[#(\d+)  Export \]");
-            if (tabButton.Success)
-            {
-                StandIn.Click(int.Parse(tabButton.Groups[1].Value));
-                StandIn.OnGUI(() => Entry.OnGUI(Entry));
-                StandIn.OnGUI(() => Entry.OnGUI(Entry));
-            }
-            foreach (var a in actions)
-            {
-                string text = shown.ToString();
-                shown.GetStringBuilder().Clear();
-                var m = Regex.Match(a, @"^([^=#]+)(?:#(\d+))?(?:=(.*))?$");
-                string label = m.Groups[1].Value;
-                int n = m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 1;
-                // A button is clicked by its text; a labelled control by its number.
-                var line = text.Split('\n').LastOrDefault(l => l.Contains(label + " |") || l.Contains(label + " | "));
-                if (line == null)
-                {
-                    // A choice already made shows as "[label]" and takes no click.
-                    if (!text.Contains("[" + label + "]"))
-                        StandIn.Click(label);
-                }
-                else
-                {
-                    var rest = line.Substring(line.IndexOf(label + " |") + label.Length);
-                    int index = int.Parse(Regex.Matches(rest, @"#(\d+)")[n - 1].Groups[1].Value);
-                    if (m.Groups[3].Success) StandIn.Enter(index, m.Groups[3].Value);
-                    else StandIn.Click(index);
-                }
-                StandIn.OnGUI(() => Entry.OnGUI(Entry));
-                StandIn.OnGUI(() => Entry.OnGUI(Entry));
-            }
-            shown.GetStringBuilder().Clear();
-            StandIn.OnGUI(() => Entry.OnGUI(Entry));
-            Entry.OnHideGUI(Entry);
-            Entry.OnSaveGUI(Entry);
+            // A choice already made shows as "[label]" and takes no click.
+            if (!shown.Contains("[" + label + "]"))
+                StandIn.Click(label);
         }
-        finally
+        else
         {
-            StandIn.GuiOut = null;
+            int index = ControlNumbers(line.Substring(line.IndexOf(label + " |") + label.Length))[n - 1];
+            if (m.Groups[3].Success) StandIn.Enter(index, m.Groups[3].Value);
+            else StandIn.Click(index);
         }
-        return shown.ToString();
     }
 }

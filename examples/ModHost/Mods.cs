@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using ModsTagLib.Win32;
 using Replay._Core.SaveLoad;
@@ -66,30 +65,16 @@ public static partial class ModHost
     {
         for (int wait = 0; ; wait++)
         {
-            var shown = new StringWriter();
-            StandIn.GuiOut = shown;
-            try
+            string row = null;
+            var shown = GuiTab(4, drawn =>
             {
-                Entry.OnShowGUI(Entry);
-                StandIn.Click(4);
-                StandIn.OnGUI(() => Entry.OnGUI(Entry));
-                var row = shown.ToString().Split('\n').FirstOrDefault(l => listed != null && l.Contains(listed));
+                row = drawn.Split('\n').FirstOrDefault(l => listed != null && l.Contains(listed));
                 if (toggle && row != null)
-                {
-                    StandIn.Click(int.Parse(Regex.Match(row, @"#(\d+)").Groups[1].Value));
-                    StandIn.OnGUI(() => Entry.OnGUI(Entry));
-                }
-                shown.GetStringBuilder().Clear();
-                StandIn.OnGUI(() => Entry.OnGUI(Entry));
-                Entry.OnHideGUI(Entry);
-                if (listed == null || row != null || wait == 50)
-                    return string.Join(" / ", shown.ToString().Split('\n').SkipWhile(l => !l.Contains("is not toggle")).Skip(1)
-                        .Select(l => l.Trim()).Where(l => l.Length > 0));
-            }
-            finally
-            {
-                StandIn.GuiOut = null;
-            }
+                    StandIn.Click(ControlNumbers(row)[0]);
+            });
+            if (listed == null || row != null || wait == 50)
+                return string.Join(" / ", shown.Split('\n').SkipWhile(l => !l.Contains("is not toggle")).Skip(1)
+                    .Select(l => l.Trim()).Where(l => l.Length > 0));
             Thread.Sleep(100);
         }
     }
@@ -105,19 +90,7 @@ public static partial class ModHost
         SceneManager.sceneLoaded += OnPlaySceneLoaded;
         if (ReplayUI.Instance == null)
             BuildReplayUI();
-        var shown = new StringWriter();
-        StandIn.GuiOut = shown;
-        Gui("#1");
-        StandIn.GuiOut = null;
-        var folder = shown.ToString().Split('\n').First(l => l.StartsWith("Save folder: ")).Substring(13).Trim();
-        Directory.CreateDirectory(folder);
-        var before = Directory.GetFiles(folder, "*.rgf");
-        SetRecordSwitch("Save every play", true);
-        OpenLevel();
-        PlayLevel();
-        RunReal(0.1, false);
-        SetRecordSwitch("Save every play", false);
-        var file = Directory.GetFiles(folder, "*.rgf").Except(before).Single();
+        var file = RecordReplay();
         try
         {
             SceneManager.LoadScene("scnReplayIntro");

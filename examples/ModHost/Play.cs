@@ -182,40 +182,13 @@ public static partial class ModHost
         }
     }
 
-    /// <summary>
-    /// The line of options tab #tab (1 Record, 2 Replay) that holds label.
-    /// </summary>
-    private static string TabLine(int tab, string label)
-    {
-        var text = new StringWriter();
-        StandIn.GuiOut = text;
-        Gui("#" + tab);
-        StandIn.GuiOut = null;
-        return text.ToString().Split('\n').Last(l => l.Contains(label));
-    }
-
-    /// <summary>
-    /// Clicks the Record tab's switch on the line that holds label when it shows on != wanted.
-    /// </summary>
-    private static void SetRecordSwitch(string label, bool on)
-    {
-        var line = TabLine(1, label);
-        if (line.Contains(" ON]") != on)
-        {
-            StandIn.GuiOut = TextWriter.Null;
-            Gui("#1", line.Substring(line.IndexOf("[#") + 1, line.IndexOf(' ') - line.IndexOf("[#") - 1));
-            StandIn.GuiOut = null;
-        }
-        Entry.OnSaveGUI(Entry);
-    }
-
     public static void PlayJob()
     {
         SceneManager.sceneLoaded -= OnPlaySceneLoaded;
         SceneManager.sceneLoaded += OnPlaySceneLoaded;
         var replayUI = BuildReplayUI();
         SetRecordSwitch("Save every play", true);
-        var folder = new DirectoryInfo(TabLine(1, "Save folder: ").Substring("Save folder: ".Length).Trim());
+        var folder = new DirectoryInfo(RecordSaveFolder);
         // The cards are in file name (recording) order, or newest first with this switch on.
         bool newestFirst = TabLine(2, "Sort replays by last write time").Contains(" ON]");
         var before = folder.Exists ? folder.GetFiles("*.rgf").Select(f => f.FullName).ToList() : new List<string>();

@@ -13,6 +13,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityModManagerNet;
 
@@ -137,6 +138,49 @@ public static partial class ModHost
         }
         Entry.OnHideGUI(Entry);
     }
+
+    /// <summary>
+    /// Opens the options GUI on tab #tab (1 Record, 2 Replay, 3 Export, 4 Key viewers, 5 Replay
+    /// file), runs each input (handed what the passes before it drew) before two passes of its own,
+    /// and closes it. Returns what the last pass drew.
+    /// </summary>
+    public static string GuiTab(int tab, params Action<string>[] inputs)
+    {
+        var before = StandIn.GuiOut;
+        var shown = new StringWriter();
+        StandIn.GuiOut = shown;
+        try
+        {
+            Entry.OnShowGUI(Entry);
+            StandIn.Click(tab);
+            StandIn.OnGUI(() => Entry.OnGUI(Entry));
+            StandIn.OnGUI(() => Entry.OnGUI(Entry));
+            foreach (var input in inputs)
+            {
+                string drawn = shown.ToString();
+                shown.GetStringBuilder().Clear();
+                input(drawn);
+                StandIn.OnGUI(() => Entry.OnGUI(Entry));
+                StandIn.OnGUI(() => Entry.OnGUI(Entry));
+            }
+            shown.GetStringBuilder().Clear();
+            StandIn.OnGUI(() => Entry.OnGUI(Entry));
+            Entry.OnHideGUI(Entry);
+        }
+        finally
+        {
+            StandIn.GuiOut = before;
+        }
+        return shown.ToString();
+    }
+
+    /// <summary>The line of options tab #tab that holds label.</summary>
+    public static string TabLine(int tab, string label)
+        => GuiTab(tab).Split('\n').First(l => l.Contains(label));
+
+    /// <summary>The numbers of the controls on a drawn line ("#n"), in order.</summary>
+    public static int[] ControlNumbers(string line)
+        => Regex.Matches(line, @"#(\d+)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
 
     public static void Disable()
     {

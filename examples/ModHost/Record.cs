@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Replay._Core.SaveLoad;
 using UnityEngine;
@@ -27,7 +26,7 @@ public static partial class ModHost
         foreach (var file in Directory.GetFiles(RecordFolder, "*.rgf"))
             File.Delete(file);
         SFB.StandaloneFileBrowser.ScriptedPaths.Enqueue(new[] { RecordFolder });
-        var shown = RecordTab(() => StandIn.Click("Change"));
+        var shown = GuiTab(1, _ => StandIn.Click("Change"));
         Console.WriteLine(shown.Split('\n').First(l => l.StartsWith("Save folder")).Trim());
 
         RecordPlay("every play, completed", new[] { "every play" }, 0, 0, false, false, true);
@@ -50,11 +49,12 @@ public static partial class ModHost
     /// </summary>
     private static void RecordPlay(string name, string[] on, int accuracy, double offsetMs, bool auto, bool saveKey, bool expectSave, params int[] miss)
     {
-        SetRecordSwitches(on);
-        var tab = RecordTab();
+        foreach (var label in RecordSwitches)
+            SetRecordSwitch(label, on.Contains(label));
+        int accuracyField = ControlNumbers(TabLine(1, "accuracy"))[1], keyButton = ControlNumbers(TabLine(1, "Save key"))[0];
         // The key button waits for the next key; Escape leaves no save key.
-        RecordTab(() => StandIn.Enter(RecordControl(tab, "accuracy", 1), accuracy.ToString()),
-            () => StandIn.Click(RecordControl(tab, "Save key")), () => StandIn.KeyEvent(saveKey ? SaveKey : KeyCode.Escape));
+        GuiTab(1, _ => StandIn.Enter(accuracyField, accuracy.ToString()),
+            _ => StandIn.Click(keyButton), _ => StandIn.KeyEvent(saveKey ? SaveKey : KeyCode.Escape));
         var before = Directory.GetFiles(RecordFolder);
 
         RDC.auto = auto;
@@ -96,50 +96,34 @@ public static partial class ModHost
         Frames(30);
     }
 
-    /// <summary>Clicks each Record switch whose state differs from wanted (the named ones on, the rest off).</summary>
-    private static void SetRecordSwitches(params string[] on)
-    {
-        var tab = RecordTab();
-        foreach (var label in RecordSwitches)
-            if (tab.Split('\n').First(l => l.Contains(label)).Contains(" ON]") != on.Contains(label))
-                RecordTab(() => StandIn.Click(RecordControl(tab, label)));
-    }
+    /// <summary>The Record tab's save folder.</summary>
+    public static string RecordSaveFolder => TabLine(1, "Save folder: ").Substring("Save folder: ".Length).Trim();
 
-    /// <summary>The number of the control on the tab line that holds label (the first, or the n-th on it).</summary>
-    private static int RecordControl(string tab, string label, int n = 0)
+    /// <summary>Clicks the Record tab's switch on the line that holds label when it shows on != wanted.</summary>
+    public static void SetRecordSwitch(string label, bool on)
     {
-        var line = tab.Split('\n').First(l => l.Contains(label));
-        return int.Parse(Regex.Matches(line, @"#(\d+)")[n].Groups[1].Value);
+        var line = TabLine(1, label);
+        if (line.Contains(" ON]") != on)
+            GuiTab(1, _ => StandIn.Click(ControlNumbers(line)[0]));
     }
 
     /// <summary>
-    /// Opens the options GUI on the Record tab, runs each input before a pass of its own, and
-    /// returns what the last pass drew.
+    /// Plays the level once with the Record tab's "Save every play" on, leaves it, sets the switch
+    /// back as it was, and returns the replay the play saved.
     /// </summary>
-    private static string RecordTab(params Action[] inputs)
+    public static string RecordReplay()
     {
-        var shown = new StringWriter();
-        StandIn.GuiOut = shown;
-        try
-        {
-            Entry.OnShowGUI(Entry);
-            StandIn.Click(1);
-            StandIn.OnGUI(() => Entry.OnGUI(Entry));
-            foreach (var input in inputs)
-            {
-                StandIn.GuiOut = TextWriter.Null;
-                input();
-                StandIn.GuiOut = shown;
-                StandIn.OnGUI(() => Entry.OnGUI(Entry));
-            }
-            shown.GetStringBuilder().Clear();
-            StandIn.OnGUI(() => Entry.OnGUI(Entry));
-            Entry.OnHideGUI(Entry);
-        }
-        finally
-        {
-            StandIn.GuiOut = null;
-        }
-        return shown.ToString();
+        bool every = TabLine(1, "Save every play").Contains(" ON]");
+        var folder = RecordSaveFolder;
+        Directory.CreateDirectory(folder);
+        var before = Directory.GetFiles(folder, "*.rgf");
+        SetRecordSwitch("Save every play", true);
+        OpenLevel();
+        Console.WriteLine($"record: {PlayLevel()}");
+        // The save waits in the conductor's update until the input thread holds no key.
+        RunReal(0.1, false);
+        LeaveLevel();
+        SetRecordSwitch("Save every play", every);
+        return Directory.GetFiles(folder, "*.rgf").Except(before).Single();
     }
 }
