@@ -80,7 +80,7 @@ namespace Tests
             File.SetLastWriteTime(Path.Combine(mDir, "a.rgf"), new DateTime(2020, 1, 1));
             File.WriteAllText(Path.Combine(mDir, "c.rgf"), "not a replay");
             ReplayConfig.UseLastWriteSort = false;
-            Assert.Equal(new[] { "B  0.00% ~  87.50% 0:04", "A  0.00% ~  87.50% 0:04" }, Listed());
+            Assert.Equal(new[] { "B  0.00% ~  100.00% 0:04", "A  0.00% ~  100.00% 0:04" }, Listed());
             ReplayConfig.UseLastWriteSort = true;
             Assert.Equal(new[] { "A", "B" }, Listed().Select(c => c.Split(' ')[0]));
 

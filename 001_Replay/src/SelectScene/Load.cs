@@ -81,8 +81,8 @@ namespace Replay.SelectScene
 
         /// <summary>
         /// The card of one replay: PlayTime (ms) as the length, Time as the recording's date in
-        /// ticks, and the start and end tiles as percentages of all tiles. Export switches the
-        /// exporter on and applies its patches before the replay plays.
+        /// ticks, and the start and end tiles as percentages of the way to the last tile. Export
+        /// switches the exporter on and applies its patches before the replay plays.
         /// </summary>
         private static ReplayUIInfo CreateCard(string path, ReplayInfo info) => new ReplayUIInfo
         {
@@ -90,8 +90,8 @@ namespace Replay.SelectScene
             Artist = info.AuthorName,
             LevelLength = TimeSpan.FromMilliseconds(info.PlayTime).ToString(@"m\:ss"),
             Time = new DateTime(info.Time),
-            StartProgress = info.StartTile * 100f / info.AllTile,
-            EndProgress = info.EndTile * 100f / info.AllTile,
+            StartProgress = info.StartTile * 100f / (info.AllTile - 1),
+            EndProgress = info.EndTile * 100f / (info.AllTile - 1),
             OnPlay = () => Replay.Core.BasicMethod.Play(path, info, false),
             OnDelete = () => File.Delete(path),
             OnPlayExp = () =>
