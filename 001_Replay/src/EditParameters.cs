@@ -55,6 +55,7 @@ namespace Replay {
             // The menu item is matched by its caption, so renaming it in the designer disables
             // this.
             if (e.ClickedItem.Text == "Choose file...") {
+                cMStbValue.Close();
                 using (OpenFileDialog ofd = new OpenFileDialog()) {
                     ofd.Filter = "All files (*.*)|*.*";
                     if (ofd.ShowDialog() == DialogResult.OK)

@@ -67,20 +67,27 @@ namespace Replay {
                 // The output is initialised after all the wiring and before any packet is written.
                 ro.Init();
                 // Without the thread option, Run blocks the UI thread until the whole capture has
-                // been replayed. Exceptions raised on the worker thread are not caught by this
-                // handler.
+                // been replayed. Exceptions raised on the worker thread are handed to the UI thread.
                 if (cBThread.Checked)
-                    mTunnelThread = RunAsThread(rt);
+                    mTunnelThread = RunAsThread(rt, ro);
                 else
                     rt.Run();
             } catch (Exception ex) {
-                MessageBox.Show(ex.Message);
-                try { ro.Close(); } finally { }
+                ShowFailure(ex, ro);
             }
         }
 
-        protected Thread RunAsThread(IRecordTunnel tunnel) {
-            Thread ret = new Thread(new ThreadStart(tunnel.Run));
+        protected void ShowFailure(Exception ex, IRecordOutput ro) {
+            MessageBox.Show(ex.Message);
+            try { ro.Close(); } finally { }
+        }
+
+        protected Thread RunAsThread(IRecordTunnel tunnel, IRecordOutput output) {
+            Thread ret = new Thread(() => {
+                try { tunnel.Run(); } catch (Exception ex) when (!(ex is ThreadAbortException)) {
+                    BeginInvoke((Action)(() => ShowFailure(ex, output)));
+                }
+            });
             ret.Start();
             return ret;
         }

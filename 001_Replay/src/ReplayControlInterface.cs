@@ -25,7 +25,9 @@
 
 	Channel 0 addresses all players of the unit, 1..3 one player. A link that cannot be opened,
 	that closes, that stays silent for ReceiveTimeoutMs or that carries a line that does not parse
-	raises Disconnected. Events are raised on the link's own thread.
+	raises Disconnected. Events are raised on the link's own thread, which starts only after the UI
+	event that created the link has returned (posted to its SynchronizationContext), so handlers
+	subscribed right after the constructor see every event.
 */
 
 using System;
@@ -136,7 +138,8 @@ namespace Replay
 
 		/// <summary>
 		/// Opens the link on a thread of its own and returns at once; Connected or Disconnected
-		/// tells the outcome.
+		/// tells the outcome. With a SynchronizationContext the thread starts once the current
+		/// UI event has returned.
 		/// </summary>
 		public ReplayControlInterface(int index,IPAddress localAddress,IPAddress deviceAddress)
 		{
@@ -147,7 +150,15 @@ namespace Replay
 
 			Thread t = new Thread(Run);
 			t.IsBackground = true;
-			t.Start();
+			SynchronizationContext context = SynchronizationContext.Current;
+			if (context != null)
+			{
+				context.Post(_ => t.Start(),null);
+			}
+			else
+			{
+				t.Start();
+			}
 		}
 
 		/// <summary>
