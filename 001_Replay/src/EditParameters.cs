@@ -46,9 +46,11 @@ namespace Replay {
         }
 
         private void tBValue_TextChanged(object sender, EventArgs e) {
-            // Every keystroke writes straight into the map under the selected name. Changing the
-            // selection also writes the loaded value back unchanged.
-            map[lName.Text] = tBValue.Text;
+            // Every keystroke writes straight into the map under the selected name, and nothing
+            // is written while no name is selected. Changing the selection also writes the loaded
+            // value back unchanged.
+            if (lBParams.SelectedIndex != -1)
+                map[lName.Text] = tBValue.Text;
         }
 
         private void cMStbValue_ItemClicked(object sender, ToolStripItemClickedEventArgs e) {

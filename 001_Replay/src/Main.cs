@@ -44,6 +44,7 @@ namespace Replay {
             EditParameters ep = new EditParameters(tp.ParameterMap());
             ep.ShowDialog();
             tp.SetParameter(ep.Result);
+            ep.Dispose();
 
             if (!tp.Open()) {
                 MessageBox.Show("Could not open stream.");
@@ -73,6 +74,7 @@ namespace Replay {
                 else
                     rt.Run();
             } catch (Exception ex) {
+                tp.Close();
                 ShowFailure(ex, ro);
             }
         }
@@ -88,6 +90,9 @@ namespace Replay {
                     BeginInvoke((Action)(() => ShowFailure(ex, output)));
                 }
             });
+            // A background thread, so a replay left running by an earlier Start does not keep the
+            // process alive once the window is closed.
+            ret.IsBackground = true;
             ret.Start();
             return ret;
         }

@@ -9,8 +9,11 @@ namespace Replay.TracefileDissectors {
     /// packet bytes, pulled one at a time by NextPacket.
     /// </summary>
     class PCapDumpFile : ITraceDissector {
+        /// <summary>
+        /// Before the first record is read there is no time, and this is DateTime.MinValue.
+        /// </summary>
         public DateTime CapturedOn {
-            get { return DateTimeFromUNIXTS(RecordHeader, GlobalHeader); }
+            get { return RecordHeader == null ? DateTime.MinValue : DateTimeFromUNIXTS(RecordHeader, GlobalHeader); }
         }
 
         public ITraceProvider StreamProvider { get; private set; }

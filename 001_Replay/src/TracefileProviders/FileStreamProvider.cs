@@ -16,6 +16,7 @@ namespace Replay.TracefileProviders {
         public void Close() {
             if (mStream != null)
                 mStream.Close();
+            mStream = null;
         }
 
         public bool IsOpened() {

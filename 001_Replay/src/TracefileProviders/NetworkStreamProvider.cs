@@ -20,6 +20,7 @@ namespace Replay.TracefileProviders {
         public void Close() {
             if (mStream != null)
                 mStream.Close();
+            mStream = null;
         }
 
         public bool IsOpened() {
@@ -56,6 +57,7 @@ namespace Replay.TracefileProviders {
                 hdr = Encoding.UTF8.GetBytes("GET "+uri.Substring(uri.IndexOf('/'))+" HTTP/1.0\r\n\r\n");
                 tcp.Connect(uri.Substring(0, uri.IndexOf('/')), 80);
             } catch {
+                tcp.Close();
                 return false;
             }
             TimeSpan timeout_span = new TimeSpan(0,0,i_timeout);
@@ -63,21 +65,32 @@ namespace Replay.TracefileProviders {
             while (!tcp.Connected && DateTime.Now.CompareTo(timestamp) < 0) {
                 // wait for connection to establish.
             }
-            if (!tcp.Connected)
+            if (!tcp.Connected) {
+                tcp.Close();
                 return false;
+            }
 
             mStream = tcp.GetStream();
             mStream.Write(hdr, 0, hdr.Length);
 
             // This skips the response headers up to the blank line, leaving the stream at the
-            // start of the body. The status line is not checked.
+            // start of the body. The status line is not checked. A read that waits past the
+            // timeout, or an end of stream before the blank line, fails the open.
+            mStream.ReadTimeout = i_timeout * 1000;
             timestamp = DateTime.Now.Add(timeout_span);
-            while (DateTime.Now.CompareTo(timestamp) < 0) {
-                if (mStream.ReadByte() == '\r' && mStream.ReadByte() == '\n' && mStream.ReadByte() == '\r' && mStream.ReadByte() == '\n')
-                    break;
-            }
-            
-            return true;
+            try {
+                int b;
+                while (DateTime.Now.CompareTo(timestamp) < 0 && (b = mStream.ReadByte()) != -1) {
+                    if (b == '\r' && mStream.ReadByte() == '\n' && mStream.ReadByte() == '\r' && mStream.ReadByte() == '\n') {
+                        mStream.ReadTimeout = Timeout.Infinite;
+                        return true;
+                    }
+                }
+            } catch (IOException) { }
+
+            tcp.Close();
+            mStream = null;
+            return false;
         }
 
         public void SetParameter(Dictionary<string, string> param) {
