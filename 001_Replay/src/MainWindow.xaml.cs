@@ -544,6 +544,8 @@ namespace Replay
 			}
 			catch
 			{
+				// a unit that can't be started ends the attempt, back on the connect page with the error shown
+				Disconnected(true);
 			}
 		}
 
@@ -2495,8 +2497,8 @@ namespace Replay
 					}
 
 					// update the frame
-					nsKernel32DLL.Kernel32DLL.CopyMemory(vf.BackBuffer,e.Image,(uint)(e.Width * e.Height * 3));
 					vf.Lock();
+					nsKernel32DLL.Kernel32DLL.CopyMemory(vf.BackBuffer,e.Image,(uint)(e.Width * e.Height * 3));
 					vf.AddDirtyRect(new Int32Rect(0,0,vf.PixelWidth,vf.PixelHeight));
 					vf.Unlock();
 

@@ -64,9 +64,9 @@ namespace NsApplicationInformation
             // The PE header offset is stored at byte 60 of the file, and the linker timestamp sits
             // 8 bytes past it, counted in seconds since 1970 UTC.
             DateTime pe = epoch.AddSeconds(BitConverter.ToInt32(buffer, BitConverter.ToInt32(buffer, 60) + 8));
-            // Only whole hours of the local offset are added, so a zone such as UTC+5:30 comes out
-            // 30 minutes early.
-            return pe.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(pe).Hours);
+            // The whole local offset is added, minutes included, so a zone such as UTC+5:30 comes
+            // out right.
+            return pe.Add(TimeZone.CurrentTimeZone.GetUtcOffset(pe));
         }
     }
 }
