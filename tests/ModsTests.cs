@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using ModsTagLib.Win32;
 using Replay;
+using Replay._Core;
+using UnityEngine;
 using Xunit;
 using ExportConfig = Replay.ReplayExport.Config;
 
@@ -42,6 +46,43 @@ namespace Tests
                     File.Delete(file);
                 else
                     File.WriteAllText(file, saved);
+            }
+        }
+
+        [Fact]
+        public void ExportRendersAViewer_OnlyWhenInstalledAndOutOfNoRenderMod()
+        {
+            Mod.Load();
+            var before = ExportConfig.NoRenderMod;
+            ExportConfig.NoRenderMod = new List<string>();
+            Assert.False(Starter.FindModSupport(Viewer));
+            var entry = ModHost.AddMod(Viewer);
+            try
+            {
+                Assert.True(Starter.FindModSupport(Viewer));
+                ExportConfig.NoRenderMod.Add(Viewer);
+                Assert.False(Starter.FindModSupport(Viewer));
+            }
+            finally
+            {
+                ModHost.RemoveMod(entry);
+                ExportConfig.NoRenderMod = before;
+            }
+        }
+
+        [Fact]
+        public void ReplayedKey_ReachesTheVirtualKeysAndKeyCodesThePatchedViewersRead()
+        {
+            Mod.Load();
+            KeyIO.SendKeyInfo(VirtualKeys.SPACE, KeyCode.Space, true);
+            try
+            {
+                Assert.True(Replay._ModSupport.JALibAPI.Patch.vks[(byte)VirtualKeys.SPACE]);
+                Assert.True(Replay._ModSupport.JALibAPI.Patch.kcs[(int)KeyCode.Space]);
+            }
+            finally
+            {
+                KeyIO.SendKeyInfo(VirtualKeys.SPACE, KeyCode.Space, false);
             }
         }
 

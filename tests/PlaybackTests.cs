@@ -119,6 +119,69 @@ namespace Tests
         }
 
         [Fact]
+        public void ReplayKeyOffsetMovesItsKeysEarlier()
+        {
+            var run = Run("Offset", Enumerable.Repeat(HitMargin.Perfect, 7).ToArray());
+            run.KeyOffset = 1000000;
+            SaveLoad.Save(run, "offset.rgf");
+            Listed();
+            ModHost.PlayLog.Clear();
+            ModHost.Cards().Single().Play.onClick.Invoke();
+            ModHost.RunReal(9);
+            // 100 ms (in ticks) earlier than the beat.
+            Assert.InRange(ModHost.PlayLog.Keys.First(), 400 - 30, 400 + 30);
+            scrController.instance.QuitToMainMenu();
+            ModHost.Frames(90);
+        }
+
+        [Fact]
+        public void StartAtAFloorPastTheEndRestartsAtTheEndFloor()
+        {
+            SaveLoad.Save(Run("Song", Enumerable.Repeat(HitMargin.Perfect, 7).ToArray()), "end.rgf");
+            Listed();
+            ModHost.Cards().Single().Play.onClick.Invoke();
+            ModHost.RunReal(1, false);
+            // The floor is clamped to the replay's end floor, where the level restarts.
+            Replay.Replay.Core.BasicMethod.ReplayStartAt(ModHost.LevelFloors + 3);
+            ModHost.Frames(5);
+            Assert.Equal(ModHost.LevelFloors - 1, GCS.checkpointNum);
+            Assert.Equal(ModHost.LevelFloors - 1, scrController.instance.currentSeqID);
+            scrController.instance.QuitToMainMenu();
+            ModHost.Frames(90);
+        }
+
+        [Fact]
+        public void PlayerControlWithNoSongLeavesTheVolumeAlone()
+        {
+            var before = scrConductor.instance;
+            var conductor = new GameObject("Conductor").AddComponent<scrConductor>();
+            conductor.song = null;
+            // Runs on every entry into player control, a replay playing or not.
+            try
+            {
+                Replay.Replay.Patches.__scrController.Prefix_PlayerControl_Enter();
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(conductor.gameObject);
+                scrConductor.instance = before;
+            }
+        }
+
+        [Fact]
+        public void EscapeLeavesTheSelectSceneAndSignalsItsExit()
+        {
+            ReplayUtils.GoToSelectScene();
+            ModHost.Frames(2);
+            StandIn.SetKey(KeyCode.Escape, true);
+            ModHost.Frames(1);
+            StandIn.SetKey(KeyCode.Escape, false);
+            ModHost.Frames(1);
+            Assert.Equal("scnLevelSelect", SceneManager.GetActiveScene().name);
+            Assert.Equal(Replay._ModSupport.APIController.ReplayState.ExitReplaySelect, Replay._ModSupport.APIController.LastState);
+        }
+
+        [Fact]
         public void ReplayOfAnotherLevelStopsWithLevelDiff()
         {
             var run = Run("Other", HitMargin.Perfect);

@@ -63,11 +63,11 @@ namespace Replay
         internal static Harmony Harmony = null;
 
         /// <summary>
-        /// True when the mod is not listed in NoRenderMod, or when APIController finds it by that
-        /// name.
+        /// True when the mod is not listed in NoRenderMod and the loader finds it installed by that
+        /// id.
         /// </summary>
         internal static bool FindModSupport(string name) 
-            => !global::Replay.ReplayExport.Config.NoRenderMod.Contains(name) || APIController.FindWithName(name);
+            => !global::Replay.ReplayExport.Config.NoRenderMod.Contains(name) && UnityModManager.FindMod(name) != null;
 
         public static Starter instance;
 

@@ -82,15 +82,15 @@ public class ReplayUI : MonoBehaviour
 
         try
         {
-            // A throwing action still shows the notice. The label and sound depend on the
-            // exception type.
+            // A throwing action still shows the notice, with the error label and the failed
+            // sound; only the log depends on the exception type.
             action();
             ReplayUIUtils.Audio.PlayOneShot(SavedSound);
             SaveLabel.text = GlobalLanguage.SaveSuccess;
         }
         catch (PathIsNullException)
         {
-            ReplayUIUtils.Audio.PlayOneShot(SavedSound);
+            ReplayUIUtils.Audio.PlayOneShot(SaveFailedSound);
             SaveLabel.text = GlobalLanguage.SaveError;
 
             Debug.Log("路径失效");

@@ -17,7 +17,7 @@ public static class __scrBarMaker
         // Visible width in world units. Bar count is width / barwidth + 1, so the bars cover the
         // whole view.
         float num = __instance.staticcam.orthographicSize * __instance.staticcam.aspect * 2f;
-        float num2 = (__instance.barwidth - num) / 2f * __instance.barwidth;
+        float num2 = (__instance.barwidth - num) / 2f;
         int num3 = Mathf.FloorToInt(num / __instance.barwidth) + 1;
         for (int i = 0; i < num3; i++)
         {
@@ -27,7 +27,7 @@ public static class __scrBarMaker
             __instance.listBgbars.Add(component);
             __instance.listObjbars.Add(gameObject);
             gameObject.SetActive(true);
-            transform.position = scrMisc.setX(transform.position, num2 + i);
+            transform.position = scrMisc.setX(transform.position, num2 + i * __instance.barwidth);
             transform.position = scrMisc.setY(transform.position, __instance.transform.position.y);
             gameObject.GetComponent<scrParallax>().SetNewStartPosition(transform.position);
             transform.localScale = scrMisc.setX(transform.localScale, __instance.barwidth - __instance.barborder);

@@ -52,11 +52,11 @@ namespace Replay.Replay.Core
 
         internal static void ReplayStartAt(int seqID)
         {
-            scrController.instance.audioPaused = true; ForceMove = IsLoading = true; GCS.checkpointNum = seqID;
+            scrController.instance.audioPaused = true; ForceMove = IsLoading = true;
             scnEditor.instance?.SwitchToEditMode(false); var floors = scrLevelMaker.instance.listFloors;
             // The seqID is clamped to the recorded start and end floors; a seqID missing from the
             // recording gives TileIndex -1.
-            seqID = Clamp(seqID, floors[Current.Info.StartTile].seqID, floors[Current.Info.EndTile].seqID);
+            GCS.checkpointNum = seqID = Clamp(seqID, floors[Current.Info.StartTile].seqID, floors[Current.Info.EndTile].seqID);
             Current.TileIndex = Current.Info.Tiles.FindIndex(x => x.SeqID == seqID);
             // In the editor the level is reset through a coroutine; otherwise a plain restart is
             // used.

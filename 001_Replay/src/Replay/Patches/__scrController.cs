@@ -128,7 +128,7 @@ namespace Replay.Replay.Patches
         public static void Prefix_PlayerControl_Enter()
         {
             // The volume is reset to 1 only when it is not muted, so a muted song stays silent.
-            if (scrConductor.instance.song is null || scrConductor.instance.song.volume != 0f) scrConductor.instance.song.volume = 1f; if (!IsPlaying) return; foreach (FreeroamArea freeroam in scrLevelMaker.instance.listFreeroam)
+            if (!(scrConductor.instance.song is null) && scrConductor.instance.song.volume != 0f) scrConductor.instance.song.volume = 1f; if (!IsPlaying) return; foreach (FreeroamArea freeroam in scrLevelMaker.instance.listFreeroam)
             {
                 foreach (scrFloor floor in freeroam)
                 {
