@@ -102,10 +102,12 @@ public class scrConductor : MonoBehaviour
         ScrubMusicToTime(ADOBase.lm.listFloors[tileID].entryTime);
     }
 
+    /// <summary>The song plays on from newTime at once.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ScrubMusicToTime(double newTime)
     {
         songposition = newTime;
+        dspTimeSong = AudioSettings.dspTime;
     }
 
     public void KillAllSounds()

@@ -84,9 +84,9 @@ public class scrController : StateBehaviour
     }
 
     /// <summary>
-    /// Puts the chosen planet on floor seqID (at its entry angle), winds the song back to a countdown before the
-    /// floor's entry time, shows the press-to-start text and starts the countdown (passing through Checkpoint when
-    /// the floor is not the first).
+    /// Puts the chosen planet on floor seqID (at its entry angle), starts the song wound back to a countdown before
+    /// the floor's entry time, shows the press-to-start text and starts the countdown (passing through Checkpoint
+    /// when the floor is not the first).
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Start_Rewind(int _currentSeqID)
@@ -108,8 +108,8 @@ public class scrController : StateBehaviour
         if (conductor != null)
         {
             conductor.SetupConductorWithLevelData(scnGame.instance?.levelData);
-            conductor.ScrubMusicToTime(currFloor.entryTime - conductor.countdownTicks * conductor.crotchet);
             conductor.StartCoroutine(conductor.StartMusicCo());
+            conductor.ScrubMusicToTime(currFloor.entryTime - conductor.countdownTicks * conductor.crotchet);
         }
         FindObjectOfType<scrPressToStart>()?.ShowText();
         if (_currentSeqID > 0)
