@@ -1,15 +1,23 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using ModsTagLib.NewtonsoftJson.Linq;
 using Replay._Core.SaveLoad;
 using Replay.ReplayExport.Core;
 using UnityEngine;
+using UnityEngine.Experimental.Rendering;
+using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static Replay.ReplayExport.Core.VAEnum;
 using ExportConfig = Replay.ReplayExport.Config;
+using ExportVar = Replay.ReplayExport.Var;
+using Object = UnityEngine.Object;
 using RecordConfig = Replay.Record.Config;
 
 namespace Tests
@@ -45,19 +53,7 @@ namespace Tests
             var ui = ModHost.ExportSetup();
             try
             {
-                RecordConfig.JObject = new JObject();
-                RecordConfig.SavePath = mDir;
-                RecordConfig.SaveEverytime = true;
-                ModHost.OpenLevel();
-                Assert.Equal(States.Won, ModHost.PlayLevel());
-                ModHost.RunReal(0.1, false);
-                var file = Directory.GetFiles(mDir, "*.rgf").Single();
-
-                ExportConfig.SavePath = mDir;
-                ExportConfig.Resolution = new Vector2Int(160, 90);
-                ExportConfig.Framerate = 25;
-                ExportConfig.Storage = Storage.MP4;
-                ExportConfig.Current.vc = VCodec.X264;
+                var file = RecordToExport(Storage.MP4, VCodec.X264);
                 AudioSettings.speakerMode = AudioSpeakerMode.Mode7point1;
                 Assert.StartsWith("Export finished", ModHost.ExportReplay(ui));
 
@@ -71,11 +67,111 @@ namespace Tests
             }
             finally
             {
-                SceneManager.LoadScene("scnLevelSelect");
-                ModHost.Frames(2);
-                File.Delete(ModHost.ModFfmpeg);
-                Directory.Delete(Path.Combine(ModHost.ModPath, "global"), true);
+                LeaveExport();
             }
+        }
+
+        [Fact]
+        public void Export_RecordsEveryFrameDrawn_AndBindsAConfiguredComponentsCanvasOnce()
+        {
+            var ui = ModHost.ExportSetup();
+            var drawn = new GameObject("drawn").AddComponent<DrawnFrames>();
+            Object.DontDestroyOnLoad(drawn);
+            try
+            {
+                var file = RecordToExport(Storage.MKV, VCodec.X264);
+                ExportConfig.RenderMonoName = new List<string> { typeof(DrawnFrames).ToString() };
+                Assert.StartsWith("Export finished", ModHost.ExportReplay(ui));
+                // The frames and sound still queued when the export ends reach the file too.
+                Assert.Equal(drawn.Count.ToString(), VideoFrames(Path.ChangeExtension(file, ".mkv")));
+                Assert.Empty((ConcurrentQueue<byte[]>)typeof(ExportRender).GetField("_audioBuffer", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+                // The configured component's canvas is drawn by the overlay camera, raised once.
+                var canvas = drawn.GetComponent<Canvas>();
+                Assert.Equal((ExportCamera.OverlayCam, 10000), (canvas.worldCamera, canvas.sortingOrder));
+            }
+            finally
+            {
+                Object.Destroy(drawn.gameObject);
+                LeaveExport();
+            }
+        }
+
+        [Fact]
+        public void Export_ThatFails_IsReportedFailed_AndTheNextOneFinishes()
+        {
+            var ui = ModHost.ExportSetup();
+            var drawn = new GameObject("drawn").AddComponent<DrawnFrames>();
+            Object.DontDestroyOnLoad(drawn);
+            try
+            {
+                RecordToExport(Storage.MP4, VCodec.X264);
+                // The export folder is gone, so ffmpeg cannot write the video; the notice is read.
+                ExportConfig.SavePath = Path.Combine(mDir, "gone");
+                Assert.StartsWith("Export failed", ModHost.ExportReplay(ui));
+                ModHost.Frames(300);
+                // ffmpeg is gone once the encoders run, so the final mux cannot start.
+                ExportConfig.SavePath = mDir;
+                drawn.DropFfmpegAt = drawn.Count + 10;
+                Assert.StartsWith("Export failed", ModHost.ExportReplay(ui));
+                ModHost.Frames(300);
+                // ffmpeg back: the next export is not taken for failed.
+                ModHost.ExportSetup();
+                Assert.StartsWith("Export finished", ModHost.ExportReplay(ui));
+            }
+            finally
+            {
+                Object.Destroy(drawn.gameObject);
+                LeaveExport();
+            }
+        }
+
+        [Fact]
+        public void Export_WithSoftwareAV1_WritesAnAV1Video()
+        {
+            var ui = ModHost.ExportSetup();
+            try
+            {
+                var file = RecordToExport(Storage.MKV, VCodec.AV1);
+                ExportConfig.Current.vp_s3 = VSoftPreset_AV1.cpu10;
+                Assert.StartsWith("Export finished", ModHost.ExportReplay(ui));
+                Assert.StartsWith("av1 160 90 25/1", ModHost.Probe(Path.ChangeExtension(file, ".mkv")));
+            }
+            finally
+            {
+                LeaveExport();
+            }
+        }
+
+        [Fact]
+        public void SongPosition_WhileTheCameraExports_FollowsTheGameClock()
+        {
+            Replay.ReplayExport.Load.DP.Patch();
+            var conductor = new GameObject("conductor").AddComponent<scrConductor>();
+            try
+            {
+                ExportVar.IsExportingCamera = true;
+                ExportVar.TimeSong = Time.time - 2;
+                // Two seconds of game time since the song's start, whatever the conductor's own clock says.
+                Assert.Equal(2, conductor.songposition_minusi, 3);
+            }
+            finally
+            {
+                ExportVar.IsExportingCamera = false;
+                Object.DestroyImmediate(conductor.gameObject);
+            }
+        }
+
+        [Fact]
+        public void Readbacks_ThatCompleteOutOfOrder_AreQueuedInRequestOrder()
+        {
+            var queue = new ConcurrentQueue<byte[]>();
+            typeof(ExportRender).GetField("_videoBuffer", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, queue);
+            var type = typeof(ExportRender).GetNestedType("RenderRequest", BindingFlags.NonPublic);
+            var requests = Enumerable.Range(0, 4).Select(_ => Activator.CreateInstance(type, true)).ToArray();
+            // Frame i reads back i + 1 pixels; the third completes first.
+            foreach (int i in new[] { 2, 0, 1, 3 })
+                type.GetMethod("Request").Invoke(requests[i], new object[] { AsyncGPUReadback.Request(new Texture2D(i + 1, 1), 0, GraphicsFormat.R8G8B8A8_SRGB, null) });
+            Assert.Equal(new[] { 4, 8, 12, 16 }, queue.Select(f => f.Length));
         }
 
         [Fact]
@@ -109,7 +205,7 @@ namespace Tests
             data.vc = VCodec.X265;
             Assert.Equal("-preset slow", data.PresetString);
             data.vc = VCodec.AV1;
-            Assert.Equal("-cpu-used=8", data.PresetString);
+            Assert.Equal("-speed 8", data.PresetString);
             data.vct = VCodecType.Hard_nvenc;
             Assert.Equal("-preset p7", data.PresetString);
             data.vct = VCodecType.Hard_amf;
@@ -164,6 +260,26 @@ namespace Tests
         }
 
         [Fact]
+        public void VAProcess_InFrameMode_JoinsItsSegmentsInAFolderWithASpace()
+        {
+            ModHost.ExportSetup();
+            try
+            {
+                string dir = Path.Combine(mDir, "with space");
+                var process = new VAProcess(dir, dir, new ExportConfig.VAData(Storage.MKV) { vc = VCodec.X264 }, 48000, 128000, 16, 16, 2, false, false);
+                // Two frames a segment: two segments joined.
+                for (int i = 0; i < 3; i++)
+                    process.Video_Push(new byte[16 * 16 * 4]);
+                process.Video_Close();
+                Assert.Equal("3", VideoFrames(process.Video_FilePath));
+            }
+            finally
+            {
+                File.Delete(ModHost.ModFfmpeg);
+            }
+        }
+
+        [Fact]
         public void ExportTab_NearLosslessAt1080p60_IsCappedAtTheHighestBitrate()
         {
             ExportConfig.Advanced = true;
@@ -172,6 +288,60 @@ namespace Tests
             ExportConfig.Current.vbt = VBitrateType.ABR;
             ModHost.ExportTab("设置为接近无损");
             Assert.Equal(2000000000, ExportConfig.Current.vb_abr);
+        }
+
+        /// <summary>
+        /// Records a won run into the test's folder and sets the export of it there: 160x90 at 25
+        /// fps in the given container and codec. Returns the replay file.
+        /// </summary>
+        private string RecordToExport(Storage storage, VCodec codec)
+        {
+            RecordConfig.JObject = new JObject();
+            RecordConfig.SavePath = mDir;
+            RecordConfig.SaveEverytime = true;
+            ModHost.OpenLevel();
+            Assert.Equal(States.Won, ModHost.PlayLevel());
+            ModHost.RunReal(0.1, false);
+            ExportConfig.SavePath = mDir;
+            ExportConfig.Resolution = new Vector2Int(160, 90);
+            ExportConfig.Framerate = 25;
+            ExportConfig.Storage = storage;
+            ExportConfig.Current.vc = codec;
+            return Directory.GetFiles(mDir, "*.rgf").Single();
+        }
+
+        private static void LeaveExport()
+        {
+            SceneManager.LoadScene("scnLevelSelect");
+            ModHost.Frames(2);
+            File.Delete(ModHost.ModFfmpeg);
+            Directory.Delete(Path.Combine(ModHost.ModPath, "global"), true);
+        }
+
+        /// <summary>The number of video frames in the file, as ffprobe counts them.</summary>
+        private static string VideoFrames(string path)
+        {
+            var p = Process.Start(new ProcessStartInfo("ffprobe", $"-v error -count_frames -select_streams v -show_entries stream=nb_read_frames -of csv=p=0 \"{path}\"")
+                { RedirectStandardOutput = true, UseShellExecute = false });
+            string frames = p.StandardOutput.ReadToEnd().Trim();
+            p.WaitForExit();
+            return frames;
+        }
+
+        /// <summary>
+        /// Counts the frames drawn while an export records (it draws after LateUpdate); when told,
+        /// takes ffmpeg away on that frame.
+        /// </summary>
+        private class DrawnFrames : MonoBehaviour
+        {
+            public int Count;
+            public int DropFfmpegAt = -1;
+
+            private void LateUpdate()
+            {
+                if (ExportRender.Awaked && ++Count == DropFfmpegAt)
+                    File.Delete(ModHost.ModFfmpeg);
+            }
         }
     }
 }

@@ -16,6 +16,7 @@ namespace Unity.Collections
         public int Length => items.Length;
         public T[] ToArray() => (T[])items.Clone();
         public void CopyTo(T[] array) => Array.Copy(items, array, items.Length);
+        public void Dispose() { }
     }
 
     public struct NativeSlice<T> where T : struct

@@ -49,10 +49,10 @@ namespace Replay.ReplayExport.Core
         // 设置 Overlay_UI 参数
         internal static void SetCCS(Canvas canvas) // Set Camer Canvas Scaler
         {
+            // Raised by 10000 once: a canvas already bound to the overlay camera (found again by a
+            // child search, or in a later export) keeps its order.
+            if (canvas.worldCamera != _onlyCam) canvas.sortingOrder += 10000;
             canvas.worldCamera = _onlyCam;
-            // Each call adds 10000, so a canvas processed twice ends up with a sorting order 20000
-            // higher.
-            canvas.sortingOrder += 10000;
             canvas.renderMode = RenderMode.ScreenSpaceCamera;
         }
         // 与 Overlay_UI 参数无关
@@ -267,7 +267,7 @@ namespace Replay.ReplayExport.Core
                     return 0;
 
                 // Include
-                if (Config.RenderMonoName.Contains(obj.name))
+                if (Config.RenderMonoName.Contains(mono))
                 {
                     var canv = SetGC(obj);
                     // Falls back to a child named "Canvas" when no child Canvas is found.
@@ -340,7 +340,7 @@ namespace Replay.ReplayExport.Core
             if (size1 < width0)
             {
                 width0 = size1;
-                size0 = width0 * ExportRender.Content.Video_Width / ExportRender.Content.Video_Height;
+                size0 = width0 * ExportRender.Content.Video_Height / ExportRender.Content.Video_Width;
             }
             camy.quad.transform.localScale = new Vector3(width0, size0, 1);
             ExportRender.Update();
@@ -413,6 +413,7 @@ namespace Replay.ReplayExport.Core
 
             _renderCount = 0;
             _renderingFrame = 0;
+            _processException = _asyncException = false;
             _lastFramePixels = null;
 
             _videoBuffer = new ConcurrentQueue<byte[]>();
@@ -559,6 +560,7 @@ namespace Replay.ReplayExport.Core
             var audiodata = new Unity.Collections.NativeArray<float>(AudioRenderer.GetSampleCountForCaptureFrame() * _channelCount, Unity.Collections.Allocator.Persistent);
             AudioRenderer.Render(audiodata);
             _audioBuffer.Enqueue(audiodata.ToByteArray());
+            audiodata.Dispose();
         }
 
         // 给外部渲染用的 delegate
@@ -620,13 +622,13 @@ namespace Replay.ReplayExport.Core
             if (_awaked) return;
 
             int a = 0, v = 0;
-            // Waits for both queues to drain; after Release neither count is -1 unless the buffers
-            // are null.
-            while(ACount + VCount > 0)
+            // Waits for both queues to drain and a running stream task to end; the queues are read
+            // here, since ACount and VCount read -1 once Release has run.
+            while(_audioBuffer.Count + _videoBuffer.Count > 0 || !(_task?.IsCompleted ?? true))
             {
-                if (a != ACount || v != VCount)
+                if (a != _audioBuffer.Count || v != _videoBuffer.Count)
                 {
-                    a = ACount; v = VCount;
+                    a = _audioBuffer.Count; v = _videoBuffer.Count;
                     Starter.instance.Log.INFO($"Waiting, {v}/{a}");
                 }
                 CreateStreamTask();
@@ -643,13 +645,18 @@ namespace Replay.ReplayExport.Core
                 string offset = (scrConductor.currentPreset.inputOffset / 1000f).ToString(CultureInfo.InvariantCulture);
                 // Muxes the separate video and audio files without re-encoding, shifting audio by
                 // the offset.
-                VAProcess.CreateProcess("-i \"" + _process.Video_FilePath + "\" -itsoffset " + offset + " -i \"" + _process.Audio_FilePath + "\" -map 0:v -map 1:a -vcodec copy -acodec copy -y -loglevel quiet \"" + path + "\"").WaitForExit();
+                var mux = VAProcess.CreateProcess("-i \"" + _process.Video_FilePath + "\" -itsoffset " + offset + " -i \"" + _process.Audio_FilePath + "\" -map 0:v -map 1:a -vcodec copy -acodec copy -y -loglevel quiet \"" + path + "\"");
+                mux.WaitForExit();
+                // A file that could not be written (e.g. the export folder is gone) is a failure,
+                // unless the export was cancelled.
+                if (mux.ExitCode != 0 && !_cancel) _processException = true;
 
                 _process.Free();
                 scrController.instance.QuitToMainMenu();
             }
             catch(Exception ex)
             {
+                _processException = true;
                 Starter.instance.Log.FAIL(ex);
             }
             Print();
@@ -803,6 +810,11 @@ namespace Replay.ReplayExport.Core
                     global::Replay.ReplayExport.Core.ExportRender.Request(buffers2[tmp], buffers1[tmp]);
                     buffers1[tmp] = null;
                 }
+                // Moves the slots still pending down by the number delivered, so slot 0 stays the
+                // one after the last delivered index.
+                Array.Copy(buffers1, tmp, buffers1, 0, buffers1.Length - tmp);
+                Array.Copy(buffers2, tmp, buffers2, 0, buffers2.Length - tmp);
+                Array.Clear(buffers1, buffers1.Length - tmp, tmp);
             }
         }
     }

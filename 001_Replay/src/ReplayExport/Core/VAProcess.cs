@@ -156,7 +156,8 @@ namespace Replay.ReplayExport.Core
                     "-color_range" , (hdr ? "tv" : "unknown") , 
                     "-colorspace" , (hdr ? "bt2020nc" : "bt709") , 
                     "-color_trc" , (hdr ? "smpte2084" : "bt709") , 
-                    "-profile:v" , (hdr ? "main10": "main") ,
+                    // librav1e knows no profile names; its main profile (0) holds 8 and 10 bits.
+                    "-profile:v" , (m_data.v_codec == FFmpegEnum.vcodec.librav1e ? "0" : hdr ? "main10": "main") ,
                     "-c:v" , m_data.v_codec.ToString() ,
                     m_data.v_preset ,
                     bts ,
@@ -195,7 +196,7 @@ namespace Replay.ReplayExport.Core
                     "-color_range" , (hdr ? "pc": "unknown") , 
                     "-colorspace" , (hdr ? "bt2020nc" : "bt709") ,  
                     "-color_trc" , (hdr ? "smpte2084" : "bt709") , 
-                    "-profile:v" , (hdr ? "main10": "main") ,  
+                    "-profile:v" , (m_data.v_codec == FFmpegEnum.vcodec.librav1e ? "0" : hdr ? "main10": "main") ,  
                     "-c:v" , m_data.v_codec.ToString() , 
                     m_data.v_preset , 
                     bts);
@@ -379,8 +380,11 @@ namespace Replay.ReplayExport.Core
                 m_vcombtask[i]?.Wait();
                 m_vcombtask[i] = null;
             }
-            VAProcess.CreateProcess(arg)
-                .WaitForExit();
+            using (Process combine = VAProcess.CreateProcess(arg))
+            {
+                combine.StandardInput.Close();
+                combine.WaitForExit();
+            }
 
             for(int i = 0; i < m_vindex.Item1; i++)
             {
@@ -393,15 +397,17 @@ namespace Replay.ReplayExport.Core
             StringBuilder a0 = new StringBuilder(136 * m_vindex.Item2);
             for (int i = 0; i < m_vindex.Item2; i++)
             {
-                // Backslashes are doubled because the concat list parser treats a backslash as an
-                // escape.
-                a0.Append("file " + Path.Combine(Video_StackPath , string.Format("{0}.mp4", i) ).Replace("\\" , "\\\\") + "\n");
+                // Quoted, so a path with spaces or backslashes is read as written; a quote inside is
+                // written '\'' as the concat list parser reads it.
+                a0.Append("file '" + Path.Combine(Video_StackPath , string.Format("{0}.mp4", i) ).Replace("'" , "'\\''") + "'\n");
             }
 
             File.WriteAllText( Video_StackFilePath, a0.ToString());
 
             m_vffmpeg = VAProcess.CreateProcess(Video_Args);
+            m_vffmpeg.StandardInput.Close();
             m_vffmpeg.WaitForExit();
+            m_vffmpeg.Close();
         }
 
         public struct VADatas

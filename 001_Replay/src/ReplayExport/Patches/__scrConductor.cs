@@ -35,9 +35,9 @@ namespace Replay.ReplayExport.Patches
         {
             if (Var.IsExportingCamera)
             {
-                // Computes the position from Time.time, but returning true lets the original
-                // getter run and write its own result as well.
+                // Computes the position from Time.time in place of the original getter.
                 __result = (Time.time - Var.TimeSong) * __instance.song.pitch - __instance.addoffset;
+                return false;
             }
             return true;
         }
