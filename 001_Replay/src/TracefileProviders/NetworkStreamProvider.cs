@@ -88,8 +88,8 @@ namespace Replay.TracefileProviders {
                 }
             } catch (IOException) { }
 
-            tcp.Close();
-            mStream = null;
+            // The stream owns the socket, so closing it closes the connection.
+            Close();
             return false;
         }
 
