@@ -2,7 +2,7 @@
 # Builds every program and the tests, runs the tests under Mono, and closes with "N passed, N failed".
 set -eo pipefail
 cd "$(dirname "$0")/.."
-for p in PcapReplay/PcapReplay.csproj 001_Replay/ReplayController.csproj examples/ModHost/ModHost.csproj tests/Tests.csproj; do
+for p in PcapReplay/PcapReplay.csproj ReplayController/ReplayController.csproj examples/ModHost/ModHost.csproj tests/Tests.csproj; do
   dotnet build "$p" -nologo -v q
 done
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
