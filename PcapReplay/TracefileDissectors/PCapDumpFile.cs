@@ -52,21 +52,21 @@ namespace Replay.TracefileDissectors {
                 // is read.
                 header.MagicNumber = mReader.ReadUInt32();
                 switch (header.MagicNumber) {
-                    case 0xA1B2C3D4:
-                    case 0xA1B23C4D:
-                    case 0xA1B2CD34:
+                    case PCapMagicNumbers.Magic:
+                    case PCapMagicNumbers.NsecMagic:
+                    case PCapMagicNumbers.ModifiedMagic:
                         BigEndian = false;
                         break;
-                    case 0xD4C3B2A1:
-                    case 0x4D3CB2A1:
-                    case 0x34CDB2A1:
+                    case PCapMagicNumbers.SwappedMagic:
+                    case PCapMagicNumbers.SwappedNsecMagic:
+                    case PCapMagicNumbers.SwappedModifiedMagic:
                         BigEndian = true;
                         break;
                     // An unknown magic leaves MagicNumber at 0 and skips the rest of the header.
                     // GlobalHeader is still set in the finally block, and the first NextPacket
                     // then throws NotSupportedException.
                     default:
-                        header.MagicNumber = 0;
+                        header.MagicNumber = PCapMagicNumbers.Unknown;
                         return;
                 }
                 mReader.BigEndian = BigEndian;
@@ -90,16 +90,16 @@ namespace Replay.TracefileDissectors {
 
             IRecordHeader header;
             switch (GlobalHeader.MagicNumber) {
-                case 0xA1B2C3D4:
-                case 0xD4C3B2A1:
-                case 0xA1B23C4D:
-                case 0x4D3CB2A1:
+                case PCapMagicNumbers.Magic:
+                case PCapMagicNumbers.SwappedMagic:
+                case PCapMagicNumbers.NsecMagic:
+                case PCapMagicNumbers.SwappedNsecMagic:
                     header = new PCapRecordHeader();
                     break;
                 // These magics use the longer record header, which has four extra fields after the
                 // common ones.
-                case 0xA1B2CD34:
-                case 0x34CDB2A1:
+                case PCapMagicNumbers.ModifiedMagic:
+                case PCapMagicNumbers.SwappedModifiedMagic:
                     header = new PCapModifiedRecordHeader();
                     break;
                 default:
@@ -155,17 +155,17 @@ namespace Replay.TracefileDissectors {
         }
 
         /// <summary>
-        /// Integer division drops sub-millisecond parts. For example, 1,234,567 / 0xF4240
-        /// (1,000,000) adds 1 ms, while for other magics 1,234,567 / 1000 adds 1,234 ms. The result
-        /// has Kind Unspecified.
+        /// Integer division drops sub-millisecond parts. For example, 1,234,567 / 1,000,000 adds
+        /// 1 ms, while for other magics 1,234,567 / 1000 adds 1,234 ms. The result has Kind
+        /// Unspecified.
         /// </summary>
         protected DateTime DateTimeFromUNIXTS(IRecordHeader recordHeader, IGlobalHeader globalHeader) {
             DateTime ret = new DateTime(1970, 1, 1);
             ret = ret.AddSeconds(recordHeader.TimestampSeconds);
             switch (globalHeader.MagicNumber) {
-                case 0xA1B23C4D:
-                case 0x4D3CB2A1:
-                    ret = ret.AddMilliseconds(recordHeader.TimestampMicroseconds / 0xF4240);
+                case PCapMagicNumbers.NsecMagic:
+                case PCapMagicNumbers.SwappedNsecMagic:
+                    ret = ret.AddMilliseconds(recordHeader.TimestampMicroseconds / 1000000);
                     break;
                 default:
                     ret = ret.AddMilliseconds(recordHeader.TimestampMicroseconds / 1000);
