@@ -58,7 +58,7 @@ namespace Replay {
                 // Only a RecordThrower gets a configuration. The MAC addresses are fixed here, and
                 // the realtime choice comes from the checkbox.
                 if (rt is RecordThrower) {
-                    ((RecordThrower)rt).SetParameter(new RecordThrower.RecordThrowerConfiguration {
+                    rt.SetParameter(new RecordThrower.RecordThrowerConfiguration {
                         Realtime = this.cBRealtime.Checked,
                         DestinationMAC = new Byte[] { 0x0, 0x0, 0x0, 0x0, 0x0, 0x2 },
                         SourceMAC = new Byte[] { 0x0, 0x0, 0x0, 0x0, 0x0, 0x1 },
@@ -81,7 +81,7 @@ namespace Replay {
 
         protected void ShowFailure(Exception ex, IRecordOutput ro) {
             MessageBox.Show(ex.Message);
-            try { ro.Close(); } finally { }
+            ro.Close();
         }
 
         protected Thread RunAsThread(IRecordTunnel tunnel, IRecordOutput output) {

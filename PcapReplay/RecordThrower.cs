@@ -3,7 +3,6 @@ using Replay.InternalTunnel;
 using Replay.RecordOutput;
 using Replay.TracefileDissectors;
 using Replay.TracefileProviders;
-using Replay.TracefileDissectors.Headers;
 
 namespace Replay {
     class RecordThrower : IRecordTunnel {
@@ -45,7 +44,6 @@ namespace Replay {
                 mDis.NextPacket();
                 if (mDis.HasEnded)
                     break;
-                IRecordHeader recordHeader = mDis.RecordHeader;
 
                 // The offset is fixed from the first packet. If it was captured at 10:00:00 and
                 // the run starts at 12:00:00, the offset is two hours, so a packet captured at
