@@ -26,8 +26,8 @@ namespace Replay {
             this.components = new System.ComponentModel.Container();
             this.lBParams = new System.Windows.Forms.ListBox();
             this.lName = new System.Windows.Forms.Label();
-            this.l2 = new System.Windows.Forms.Label();
-            this.l1 = new System.Windows.Forms.Label();
+            this.lNameCaption = new System.Windows.Forms.Label();
+            this.lValueCaption = new System.Windows.Forms.Label();
             this.bClose = new System.Windows.Forms.Button();
             this.tBValue = new System.Windows.Forms.TextBox();
             this.cMStbValue = new System.Windows.Forms.ContextMenuStrip(this.components);
@@ -52,23 +52,23 @@ namespace Replay {
             this.lName.Size = new System.Drawing.Size(0, 13);
             this.lName.TabIndex = 1;
             // 
-            // l2
+            // lNameCaption
             // 
-            this.l2.AutoSize = true;
-            this.l2.Location = new System.Drawing.Point(12, 183);
-            this.l2.Name = "l2";
-            this.l2.Size = new System.Drawing.Size(38, 13);
-            this.l2.TabIndex = 2;
-            this.l2.Text = "Name:";
+            this.lNameCaption.AutoSize = true;
+            this.lNameCaption.Location = new System.Drawing.Point(12, 183);
+            this.lNameCaption.Name = "lNameCaption";
+            this.lNameCaption.Size = new System.Drawing.Size(38, 13);
+            this.lNameCaption.TabIndex = 2;
+            this.lNameCaption.Text = "Name:";
             // 
-            // l1
+            // lValueCaption
             // 
-            this.l1.AutoSize = true;
-            this.l1.Location = new System.Drawing.Point(12, 206);
-            this.l1.Name = "l1";
-            this.l1.Size = new System.Drawing.Size(37, 13);
-            this.l1.TabIndex = 3;
-            this.l1.Text = "Value:";
+            this.lValueCaption.AutoSize = true;
+            this.lValueCaption.Location = new System.Drawing.Point(12, 206);
+            this.lValueCaption.Name = "lValueCaption";
+            this.lValueCaption.Size = new System.Drawing.Size(37, 13);
+            this.lValueCaption.TabIndex = 3;
+            this.lValueCaption.Text = "Value:";
             // 
             // bClose
             // 
@@ -110,8 +110,8 @@ namespace Replay {
             this.ClientSize = new System.Drawing.Size(284, 264);
             this.Controls.Add(this.tBValue);
             this.Controls.Add(this.bClose);
-            this.Controls.Add(this.l1);
-            this.Controls.Add(this.l2);
+            this.Controls.Add(this.lValueCaption);
+            this.Controls.Add(this.lNameCaption);
             this.Controls.Add(this.lName);
             this.Controls.Add(this.lBParams);
             this.Name = "EditParameters";
@@ -126,8 +126,8 @@ namespace Replay {
 
         private System.Windows.Forms.ListBox lBParams;
         private System.Windows.Forms.Label lName;
-        private System.Windows.Forms.Label l2;
-        private System.Windows.Forms.Label l1;
+        private System.Windows.Forms.Label lNameCaption;
+        private System.Windows.Forms.Label lValueCaption;
         private System.Windows.Forms.Button bClose;
         private System.Windows.Forms.TextBox tBValue;
         private System.Windows.Forms.ContextMenuStrip cMStbValue;
