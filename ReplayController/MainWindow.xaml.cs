@@ -118,8 +118,8 @@ namespace Replay
 
 		private double UI_scaleFactor = 1.0;
 		private int NumActiveChannels = 1;
-		private WriteableBitmap[] DecodedVideoFrame = new WriteableBitmap[6];
-		private string[] ChannelErrorText = new string[6];
+		private WriteableBitmap[] DecodedVideoFrame = new WriteableBitmap[MaxChannels];
+		private string[] ChannelErrorText = new string[MaxChannels];
 		private ConnectionState connectionState = ConnectionState.ReadyToConnect;
 		private const int MaxUnits = 2;
 		private const int MaxChannelsPerUnit = 3;
