@@ -256,7 +256,7 @@ namespace Replay
 				string SessionIDIn = ReplayItem.GetXML(xmlItems,"SessionID","");
 				// Items are loaded only when the stored tag equals the current one. A file from
 				// another session is ignored, and that channel's list starts empty.
-				if (SessionIDIn.ToString() == SessionID)
+				if (SessionIDIn == SessionID)
 				{
 					foreach(XmlNode xmlItem in xmlItems.SelectNodes("Item"))
 					{
