@@ -138,6 +138,7 @@ namespace Replay
 		private ReplayState CurrentReplayState = ReplayState.Unknown;
 		private const int MaxReplaysInList = 32;
 		private const int FramesPerSecond = 50;
+		private const int SettingsReadBackDelayMs = 50;
 		private int CurrentReplayChannel = 0;
 		private ReplayControlInterface.PlayerState CurrentPlayerState;
 		private readonly int[] SeekFramesControl = { 0,1,5,10,25,50,250,500 };
@@ -1479,10 +1480,10 @@ namespace Replay
 				uiUpdateDeviceSettings();
 
 				DeviceControl_WriteSettings(CurrentDeviceSettings);
-				// Pauses the UI thread for FramesPerSecond milliseconds (50 ms) before reading
+				// Pauses the UI thread for SettingsReadBackDelayMs (50 ms) before reading
 				// back, giving the device time to apply the write. The read-back then corrects the
 				// display if the device refused.
-				Thread.Sleep(FramesPerSecond);
+				Thread.Sleep(SettingsReadBackDelayMs);
 				DeviceControl_ReadSettings();
 			}
 		}
@@ -1495,7 +1496,7 @@ namespace Replay
 				uiUpdateDeviceSettings();
 
 				DeviceControl_WriteSettings(CurrentDeviceSettings);
-				Thread.Sleep(FramesPerSecond);
+				Thread.Sleep(SettingsReadBackDelayMs);
 				DeviceControl_ReadSettings();
 			}
 		}
@@ -1510,7 +1511,7 @@ namespace Replay
 				uiUpdateDeviceSettings();
 
 				DeviceControl_WriteSettings(CurrentDeviceSettings);
-				Thread.Sleep(FramesPerSecond);
+				Thread.Sleep(SettingsReadBackDelayMs);
 				DeviceControl_ReadSettings();
 
 			}
@@ -1524,7 +1525,7 @@ namespace Replay
 				uiUpdateDeviceSettings();
 
 				DeviceControl_WriteSettings(CurrentDeviceSettings);
-				Thread.Sleep(FramesPerSecond);
+				Thread.Sleep(SettingsReadBackDelayMs);
 				DeviceControl_ReadSettings();
 			}
 		}
