@@ -63,10 +63,10 @@ namespace NsApplicationInformation
             var epoch = new DateTime(1970, 01, 01);
             // The PE header offset is stored at byte 60 of the file, and the linker timestamp sits
             // 8 bytes past it, counted in seconds since 1970 UTC.
-            DateTime pe = epoch.AddSeconds(BitConverter.ToInt32(buffer, BitConverter.ToInt32(buffer, 60) + 8));
+            DateTime linkTime = epoch.AddSeconds(BitConverter.ToInt32(buffer, BitConverter.ToInt32(buffer, 60) + 8));
             // The whole local offset is added, minutes included, so a zone such as UTC+5:30 comes
             // out right.
-            return pe.Add(TimeZone.CurrentTimeZone.GetUtcOffset(pe));
+            return linkTime.Add(TimeZone.CurrentTimeZone.GetUtcOffset(linkTime));
         }
     }
 }
