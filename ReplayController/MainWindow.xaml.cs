@@ -118,8 +118,8 @@ namespace Replay
 
 		private double UI_scaleFactor = 1.0;
 		private int NumActiveChannels = 1;
-		private WriteableBitmap[] DecodedVideoFrame = new WriteableBitmap[6];
-		private string[] ChannelErrorText = new string[6];
+		private WriteableBitmap[] DecodedVideoFrame = new WriteableBitmap[MaxChannels];
+		private string[] ChannelErrorText = new string[MaxChannels];
 		private ConnectionState connectionState = ConnectionState.ReadyToConnect;
 		private const int MaxUnits = 2;
 		private const int MaxChannelsPerUnit = 3;
@@ -138,6 +138,7 @@ namespace Replay
 		private ReplayState CurrentReplayState = ReplayState.Unknown;
 		private const int MaxReplaysInList = 32;
 		private const int FramesPerSecond = 50;
+		private const int SettingsReadBackDelayMs = 50;
 		private int CurrentReplayChannel = 0;
 		private ReplayControlInterface.PlayerState CurrentPlayerState;
 		private readonly int[] SeekFramesControl = { 0,1,5,10,25,50,250,500 };
@@ -256,7 +257,7 @@ namespace Replay
 				string SessionIDIn = ReplayItem.GetXML(xmlItems,"SessionID","");
 				// Items are loaded only when the stored tag equals the current one. A file from
 				// another session is ignored, and that channel's list starts empty.
-				if (SessionIDIn.ToString() == SessionID)
+				if (SessionIDIn == SessionID)
 				{
 					foreach(XmlNode xmlItem in xmlItems.SelectNodes("Item"))
 					{
@@ -1479,10 +1480,10 @@ namespace Replay
 				uiUpdateDeviceSettings();
 
 				DeviceControl_WriteSettings(CurrentDeviceSettings);
-				// Pauses the UI thread for FramesPerSecond milliseconds (50 ms) before reading
+				// Pauses the UI thread for SettingsReadBackDelayMs (50 ms) before reading
 				// back, giving the device time to apply the write. The read-back then corrects the
 				// display if the device refused.
-				Thread.Sleep(FramesPerSecond);
+				Thread.Sleep(SettingsReadBackDelayMs);
 				DeviceControl_ReadSettings();
 			}
 		}
@@ -1495,7 +1496,7 @@ namespace Replay
 				uiUpdateDeviceSettings();
 
 				DeviceControl_WriteSettings(CurrentDeviceSettings);
-				Thread.Sleep(FramesPerSecond);
+				Thread.Sleep(SettingsReadBackDelayMs);
 				DeviceControl_ReadSettings();
 			}
 		}
@@ -1510,7 +1511,7 @@ namespace Replay
 				uiUpdateDeviceSettings();
 
 				DeviceControl_WriteSettings(CurrentDeviceSettings);
-				Thread.Sleep(FramesPerSecond);
+				Thread.Sleep(SettingsReadBackDelayMs);
 				DeviceControl_ReadSettings();
 
 			}
@@ -1524,7 +1525,7 @@ namespace Replay
 				uiUpdateDeviceSettings();
 
 				DeviceControl_WriteSettings(CurrentDeviceSettings);
-				Thread.Sleep(FramesPerSecond);
+				Thread.Sleep(SettingsReadBackDelayMs);
 				DeviceControl_ReadSettings();
 			}
 		}
