@@ -1,57 +1,7 @@
-using DG.Tweening;
-using ModsTagLib;
-using ModsTagLib.NewtonsoftJson.Linq;
 using ModsTagLib.Unity;
-using Replay.Record;
-using Replay.UI;
-using System.Collections.Generic;
-using UnityEngine;
-using static UnityEngine.UI.GridLayoutGroup;
-using GUIL = ModsTagLib.Unity.ModLayout.GUIL;
 
 namespace Replay.Replay
 {
-    /// <summary>
-    /// Replay toggles; only the six booleans in JObject are saved, so SaveByPressedKey and
-    /// SaveEverytime are lost on restart.
-    /// </summary>
-    public static class Config
-    {
-        public static bool ShowInputTiming;
-        public static bool HideReplayUI;
-        public static bool HideReplayProcessBar;
-        public static bool MoveErrorMeter;
-        public static bool UseLastWriteSort;
-        public static bool EarlyJudge;
-        public static KeyCode SaveByPressedKey;
-        public static bool SaveEverytime;
-
-        public static JObject JObject
-        {
-            get
-            {
-                var obj = new JObject();
-                obj.Add("ShowInputTiming", ShowInputTiming);
-                obj.Add("HideReplayUI", HideReplayUI);
-                obj.Add("HideReplayProcessBar", HideReplayProcessBar);
-                obj.Add("MoveErrorMeter", MoveErrorMeter);
-                obj.Add("UseLastWriteSort", UseLastWriteSort);
-                obj.Add("EarlyJudge", EarlyJudge);
-                return obj;
-            }
-            // A missing key falls back to false, so an old or partial config still loads.
-            set
-            {
-                ShowInputTiming = value.GetValue<bool>("ShowInputTiming", false);
-                HideReplayUI = value.GetValue<bool>("HideReplayUI", false);
-                HideReplayProcessBar = value.GetValue<bool>("HideReplayProcessBar", false);
-                MoveErrorMeter = value.GetValue<bool>("MoveErrorMeter", false);
-                UseLastWriteSort = value.GetValue<bool>("UseLastWriteSort", false);
-                EarlyJudge = value.GetValue<bool>("EarlyJudge", false);
-            }
-        }
-    }
-
     internal static class Load
     {
         /// <summary>
@@ -141,78 +91,5 @@ namespace Replay.Replay
         }
 
         internal static void Exit() { }
-    }
-
-    internal static class ModuleGUI
-    {
-        /// <summary>
-        /// One switch per saved toggle; labels are read from the language table under S2_ keys.
-        /// </summary>
-        internal static void Main(_Core.Language.KVPair self)
-        {
-            GUIL.BeginHorizontal();
-            Config.ShowInputTiming = GUIL.Switch(Config.ShowInputTiming);
-            GUIL.Label(self["S2_ShowInputTiming"]);
-            GUIL.EndHorizontal();
-            GUIL.BeginHorizontal();
-            Config.HideReplayUI = GUIL.Switch(Config.HideReplayUI);
-            GUIL.Label(self["S2_HideReplayUI"]);
-            GUIL.EndHorizontal();
-            GUIL.BeginHorizontal();
-            Config.HideReplayProcessBar = GUIL.Switch(Config.HideReplayProcessBar);
-            GUIL.Label(self["S2_HideReplayProcessBar"]);
-            GUIL.EndHorizontal();
-            GUIL.BeginHorizontal();
-            Config.MoveErrorMeter = GUIL.Switch(Config.MoveErrorMeter);
-            GUIL.Label(self["S2_MoveErrorMeter"]);
-            GUIL.EndHorizontal();
-            GUIL.BeginHorizontal();
-            Config.UseLastWriteSort = GUIL.Switch(Config.UseLastWriteSort);
-            GUIL.Label(self["S2_UseLastWriteSort"]);
-            GUIL.EndHorizontal();
-            GUIL.BeginHorizontal();
-            Config.EarlyJudge = GUIL.Switch(Config.EarlyJudge);
-            GUIL.Label(self["S2_EarlyJudge"]);
-            GUIL.EndHorizontal();
-        }
-    }
-
-    internal static class Var
-    {
-        internal static bool IsLoading;
-        internal static bool IsPlaying;
-        /// <summary>
-        /// Reads the exporter state, so it cannot be set from here.
-        /// </summary>
-        internal static bool IsExporting => ReplayExport.Var.IsExporting;
-        internal static bool IsPlayingWithEditor;
-        internal static bool Paused;
-        internal static bool IsResetLevel;
-        internal static bool IsPaused;
-        internal static bool IsPlanetDied;
-        internal static bool IsDeathCam;
-        internal static bool ForcePlay;
-        internal static bool ForceMove;
-        internal static bool Reloaded;
-        internal static bool SongLoading;
-        internal static bool ReplayHit;
-        internal static bool ProgressDisplayerCancel;
-        internal static int OfficialStartAt;
-        internal static float PatchedPitch;
-        /// <summary>
-        /// Keyed by an int; entries are added elsewhere.
-        /// </summary>
-        internal static Dictionary<int, BallBorder> BallBorders = new Dictionary<int, BallBorder>();
-        internal static _Core.PlayingPackage Current;
-
-        internal static bool Camera_Mode = true;
-        internal static Vector3 Camera_LastRotate;
-        internal static float Camera_LastZoom;
-        internal static Tween ToolTween;
-        internal static Tween MeterTween;
-        internal static RectTransform ReplayToolUI;
-        internal static RectTransform ErrorMeter;
-        internal static float ShowingCursorTime;
-        internal static bool Hided;
     }
 }
