@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 using ModsTagLib;
-using ModsTagLib.Menu;
 using ModsTagLib.Win32;
 using ModsTagLib.Unity;
 using ModsTagLib.Unity.ModLayout;

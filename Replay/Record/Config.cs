@@ -1,6 +1,4 @@
-using Replay.Core;
 using ModsTagLib;
-using ModsTagLib.NewtonsoftJson;
 using ModsTagLib.NewtonsoftJson.Linq;
 using ModsTagLib.Unity;
 using UnityEngine;

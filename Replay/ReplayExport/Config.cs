@@ -1,9 +1,7 @@
 using ModsTagLib.NewtonsoftJson.Linq;
 using Replay._Core;
-using Replay._Core.JSON;
 using static Replay._Core.Language;
 using Replay.ReplayExport.Core;
-using Replay.ReplayExport.Static;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

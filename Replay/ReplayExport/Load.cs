@@ -1,6 +1,5 @@
 using JipperResourcePack;
 using ModsTagLib.Unity;
-using ModsTagLib.Win32API;
 using Replay.Functions.Core;
 using Replay.ReplayExport.Core;
 using Replay.ReplayExport.Patches;

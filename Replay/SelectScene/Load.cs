@@ -2,7 +2,6 @@ using ModsTagLib.Unity;
 using ModsTagLib;
 using UnityEngine;
 using Discord;
-using ModsTagLib.Sharp;
 using System;
 using System.IO;
 using System.Linq;

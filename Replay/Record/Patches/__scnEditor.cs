@@ -1,4 +1,3 @@
-using Replay.Core;
 using Replay.Record.Core;
 using HarmonyLib;
 using Replay._Core;

@@ -10,8 +10,6 @@ using Replay.Functions.Core;
 using ReplayUtils = Replay._Core.ReplayUtils;
 using Replay.UI;
 using ModsTagLib.Unity;
-using ModsTagLib.Win32API;
-using ReplayLoader.Patches;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Replay._Core;
-using Replay.Integrations;
 using Object = UnityEngine.Object;
 
 namespace Replay.ReplayExport.Core

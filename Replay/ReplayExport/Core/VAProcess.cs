@@ -1,5 +1,3 @@
-using Replay.Core;
-using Replay.ReplayExport.Interface;
 using ModsTagLib;
 using System;
 using System.Diagnostics;
@@ -7,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Replay.ReplayExport.Event;
 using ModsTagLib.Storage;
 using Path = System.IO.Path;
 

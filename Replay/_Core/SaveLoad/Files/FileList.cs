@@ -1,4 +1,3 @@
-using ModsTagLib.Misc;
 using Replay.Record;
 
 namespace Replay._Core.SaveLoad.Files
