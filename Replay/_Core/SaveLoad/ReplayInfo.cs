@@ -63,12 +63,12 @@ namespace Replay._Core.SaveLoad
                 Starter.instance.Log.DEBUG($"  KeyLimitAsync");
 
             Starter.instance.Log.DEBUG($"new Dump");
-            // Initial capacity: each string counted at two bytes per char, Keys at 10 bytes each,
-            // Tiles at 22 (TileInfo.SIZE_OF), key codes at 2. Example: 3 keys and 2 tiles add 30 +
-            // 44 = 74 bytes.
+            // Initial capacity: each string counted at two bytes per char, Keys at KeyInfo.SIZE_OF
+            // (10) bytes each, Tiles at TileInfo.SIZE_OF (22), key codes at 2. Example: 3 keys and 2
+            // tiles add 30 + 44 = 74 bytes.
             var ba = new ByteArrayDump(SIZE_OF +
                 (LevelPath.Length + PreviewImagePath.Length + SongName.Length + AuthorName.Length) * 2 +
-                Keys.Length * 10 + Tiles.Length * 22 + (KeyLimit.Length + KeyLimitAsync.Length) * 2);
+                Keys.Length * KeyInfo.SIZE_OF + Tiles.Length * TileInfo.SIZE_OF + (KeyLimit.Length + KeyLimitAsync.Length) * 2);
             Starter.instance.Log.DEBUG($"Dump Main");
             ba.I32(ReplayVersion);
             ba.I32(ReplayId);
