@@ -308,8 +308,7 @@ namespace Replay
 
                 GUIL.BeginHorizontal();
                 GUIL.LabelChar("O_MoveViewOffset", PlayingSize);
-                // The value is widened to long only so the I64 field can show it.
-                GUIL.I64Field((long)KeyIO.O_MoveViewOffset);
+                GUIL.I64Field(KeyIO.O_MoveViewOffset);
                 GUIL.EndHorizontal();
 
                 GUIL.BeginHorizontal();

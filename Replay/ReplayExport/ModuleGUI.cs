@@ -238,7 +238,6 @@ namespace Replay.ReplayExport
             // Only a lower bound of zero is enforced; zero can be entered here.
             Config.Framerate = layout.GUIL.I32Field(Config.Framerate, new layout.Limit<int>(0));
             layout.GUIL.EndHorizontal();
-            _ = (VAEnum.Storage[])Enum.GetValues(typeof(VAEnum.Storage));
             layout.GUIL.BeginHorizontal();
             layout.GUIL.Label(self["S3_Storage"]);
             layout.GUIL.DrawEnum(ref Config.Storage, x => VAEnum.Storages[(int)x]);

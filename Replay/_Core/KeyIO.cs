@@ -166,8 +166,6 @@ namespace Replay._Core
                 I_Start = false;
                 O_Start = false;
 
-                O_Start = false;
-
                 if (O_CCKeys != null)
                     while (O_CCKeys.TryDequeue(out _)) ;
 

@@ -540,8 +540,7 @@ namespace Replay.ReplayExport.Core
                     // Drops the last three characters of the replay path before adding the video
                     // extension.
                     string basePath = Var.Current.FilePath.Remove(Var.Current.FilePath.Length - 3, 3);
-                    VAProcess.VADatas datas = _process.Data;
-                    string endpath = basePath + datas.v_storage.ToString();
+                    string endpath = basePath + _process.Data.v_storage.ToString();
                     ModsTagLib.Path path = new ModsTagLib.Path(endpath, true);
                     // Free reads the replay that Output's return to the menu clears, so it runs first.
                     Free();

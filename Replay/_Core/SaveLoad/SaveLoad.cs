@@ -39,7 +39,6 @@ namespace Replay._Core.SaveLoad
                 // Creates the save folder before the file is written into it.
                 p.CreateDirectory();
                 p.AddEnd(name);
-                System.IO.Path.Combine((string)Config.SavePath, name);
 
                 var myDumps = rpl.Dump();
                 using (var ms = new MemoryStream())
