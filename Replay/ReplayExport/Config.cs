@@ -73,26 +73,26 @@ namespace Replay.ReplayExport
             {
                 // Container settings are keyed by the enum name, matching the keys the setter
                 // reads back.
-                JObject t1 = new JObject
+                JObject storages = new JObject
                 {
                     { Storage.MP4.ToString(), Storages[(int)Storage.MP4].JObject },
                     { Storage.MKV.ToString(), Storages[(int)Storage.MKV].JObject },
                     { Storage.MOV.ToString(), Storages[(int)Storage.MOV].JObject }
                 };
-                JArray t2 = new JArray();
+                JArray noRenderMod = new JArray();
                 for (int i = 0; i < NoRenderMod.Count; i++)
                 {
-                    t2.Add(NoRenderMod[i]);
+                    noRenderMod.Add(NoRenderMod[i]);
                 }
-                JArray t3 = new JArray();
+                JArray renderObjectName = new JArray();
                 for (int i = 0; i < RenderObjectName.Count; i++)
                 {
-                    t3.Add(RenderObjectName[i]);
+                    renderObjectName.Add(RenderObjectName[i]);
                 }
-                JArray t4 = new JArray();
+                JArray renderMonoName = new JArray();
                 for (int i = 0; i < RenderMonoName.Count; i++)
                 {
-                    t4.Add(RenderMonoName[i]);
+                    renderMonoName.Add(RenderMonoName[i]);
                 }
                 // Keys here must match the names the setter reads; renaming one drops that value
                 // back to its default on the next load.
@@ -105,11 +105,11 @@ namespace Replay.ReplayExport
                     { "WaitingTime", WaitingTime },
                     { "Resolution", new JArray { Resolution.x, Resolution.y } },
                     { "Framerate", Framerate },
-                    { "RenderObjectName", t3 },
-                    { "RenderMonoName", t4 },
-                    { "NoRenderMod", t2 },
+                    { "RenderObjectName", renderObjectName },
+                    { "RenderMonoName", renderMonoName },
+                    { "NoRenderMod", noRenderMod },
                     { "Storage", (int)Storage},
-                    { "Storages", t1 }
+                    { "Storages", storages }
                 };
             }
             set
@@ -144,27 +144,27 @@ namespace Replay.ReplayExport
 
                 // Each container entry is loaded onto a VAData that already holds defaults, so
                 // keys missing inside an entry keep those defaults.
-                var ta = value.GetObject("Storages");
-                Storages[(int)Storage.MP4].JObject = ta.GetObject(Storage.MP4.ToString());
-                Storages[(int)Storage.MKV].JObject = ta.GetObject(Storage.MKV.ToString());
-                Storages[(int)Storage.MOV].JObject = ta.GetObject(Storage.MOV.ToString());
+                var storages = value.GetObject("Storages");
+                Storages[(int)Storage.MP4].JObject = storages.GetObject(Storage.MP4.ToString());
+                Storages[(int)Storage.MKV].JObject = storages.GetObject(Storage.MKV.ToString());
+                Storages[(int)Storage.MOV].JObject = storages.GetObject(Storage.MOV.ToString());
 
-                var t1 = value.GetArray("RenderObjectName");
-                var t2 = value.GetArray("RenderMonoName");
-                var t3 = value.GetArray("NoRenderMod");
-                for (int i = 0; i < t1.Count; i++)
+                var renderObjectName = value.GetArray("RenderObjectName");
+                var renderMonoName = value.GetArray("RenderMonoName");
+                var noRenderMod = value.GetArray("NoRenderMod");
+                for (int i = 0; i < renderObjectName.Count; i++)
                 {
                     // A null or unreadable list item is stored as an empty string, so list length
                     // matches the JSON array.
-                    RenderObjectName.Add(t1.GetValue(i, ""));
+                    RenderObjectName.Add(renderObjectName.GetValue(i, ""));
                 }
-                for (int i = 0; i < t2.Count; i++)
+                for (int i = 0; i < renderMonoName.Count; i++)
                 {
-                    RenderMonoName.Add(t2.GetValue(i, ""));
+                    RenderMonoName.Add(renderMonoName.GetValue(i, ""));
                 }
-                for (int i = 0; i < t3.Count; i++)
+                for (int i = 0; i < noRenderMod.Count; i++)
                 {
-                    NoRenderMod.Add(t3.GetValue(i, ""));
+                    NoRenderMod.Add(noRenderMod.GetValue(i, ""));
                 }
             }
         }
@@ -589,18 +589,18 @@ namespace Replay.ReplayExport
             {
                 // Only codecs the container supports are offered, looked up by the container id,
                 // and the labels come from the name tables indexed by each enum value.
-                var t1 = StoragesToVACodecsSupportList[(int)id].ac;
-                GUIL.DrawEnum(ref a, t1.Select(x => ACodecs[(int)x]).ToArray(), t1);
+                var supported = StoragesToVACodecsSupportList[(int)id].ac;
+                GUIL.DrawEnum(ref a, supported.Select(x => ACodecs[(int)x]).ToArray(), supported);
             }
             private void DrawEnum(ref VCodec a)
             {
-                var t1 = StoragesToVACodecsSupportList[(int)id].vc;
-                GUIL.DrawEnum(ref a, t1.Select(x => VCodecs[(int)x]).ToArray(), t1);
+                var supported = StoragesToVACodecsSupportList[(int)id].vc;
+                GUIL.DrawEnum(ref a, supported.Select(x => VCodecs[(int)x]).ToArray(), supported);
             }
             private void DrawEnum(ref VCodecType a)
             {
-                var t1 = StoragesToVACodecsSupportList[(int)id].vct;
-                GUIL.DrawEnum(ref a, t1.Select(x => VCodecTypes[(int)x]).ToArray(), t1);
+                var supported = StoragesToVACodecsSupportList[(int)id].vct;
+                GUIL.DrawEnum(ref a, supported.Select(x => VCodecTypes[(int)x]).ToArray(), supported);
             }
         }
 

@@ -11,18 +11,18 @@ namespace Replay.ReplayExport
     {
         private static bool show_RenderObjectName = false;
         private static bool show_RenderMonoName = false;
-        private static bool _rc;
+        private static bool _showObjects;
         /// <summary>
         /// When set, the whole panel is replaced by the camera view until Back is pressed.
         /// </summary>
         internal static void Main(global::Replay._Core.Language.KVPair self)
         {
-            if (_rc)
+            if (_showObjects)
             {
                 layout.GUIL.BeginHorizontal();
                 if (layout.GUIL.Button(self["S3_Back"]))
                 {
-                    _rc = false;
+                    _showObjects = false;
                 }
                 layout.GUIL.EndHorizontal();
                 ExportCamera.GUI();
@@ -51,7 +51,7 @@ namespace Replay.ReplayExport
             layout.GUIL.BeginHorizontal();
             if (layout.GUIL.Button(self["S3_ViewObjScrState"]))
             {
-                _rc = !_rc;
+                _showObjects = !_showObjects;
             }
             layout.GUIL.EndHorizontal();
             layout.GUIL.BeginHorizontal();

@@ -153,7 +153,7 @@ namespace Replay.ReplayExport.Core
             int result;
             // Builds the listing: objects matched by name in cyan with their components, objects
             // holding a matched component in green, others plain.
-            List<string> tmp = new List<string>(256);
+            List<string> listing = new List<string>(256);
             foreach (var obj in ReplayUtils.GetAllGameObjects())
             {
                 result = MatchGameObject(obj);
@@ -165,11 +165,11 @@ namespace Replay.ReplayExport.Core
                 }
                 if (result == 1)
                 {
-                    tmp.Add(Main(obj.name, false));
+                    listing.Add(Main(obj.name, false));
                     foreach (var mono in monos)
                     {
                         string monoName = mono.GetType().ToString();
-                        tmp.Add(None(monoName, true));
+                        listing.Add(None(monoName, true));
                     }
                     continue;
                 }
@@ -203,12 +203,12 @@ namespace Replay.ReplayExport.Core
                 }
                 if (contains)
                 {
-                    tmp.Add(contains_recorded ? Base(obj.name, false) : None(obj.name, false));
-                    while (cacheMonos.Count > 0) tmp.Add(cacheMonos.Pop());
+                    listing.Add(contains_recorded ? Base(obj.name, false) : None(obj.name, false));
+                    while (cacheMonos.Count > 0) listing.Add(cacheMonos.Pop());
                 }
             }
 
-            _gmobjs = tmp.ToArray();
+            _gmobjs = listing.ToArray();
 
             static string Main(string name, bool sub)
             {
@@ -668,11 +668,11 @@ namespace Replay.ReplayExport.Core
                 ReplayUI.Instance.gameObject.SetActive(true);
                 ReplayUI.Instance.ShowSaveLabel(() => { });
                 // An async readback error wins over an encoder error when both occurred.
-                string tmpStr = _asyncException ? "AsyncGPUHasError" : _processException ? "FFmpegIOException" : "OtherExcept";
+                string errorKey = _asyncException ? "AsyncGPUHasError" : _processException ? "FFmpegIOException" : "OtherExcept";
                 GlobalLanguage.OK = Starter.CurrentLanguage.Export["RestartGame"];
                 GlobalLanguage.No = Starter.CurrentLanguage.Export["Ok"];
                 ReplayUI.Instance.ShowNotification(Starter.CurrentLanguage.Export["Name"],
-                    Starter.CurrentLanguage.Export[tmpStr].Replace("${0}", _process.Video_Args).Replace("${1}", _process.Audio_Args),
+                    Starter.CurrentLanguage.Export[errorKey].Replace("${0}", _process.Video_Args).Replace("${1}", _process.Audio_Args),
                     () =>
                     {
                         System.Diagnostics.Process proc = new System.Diagnostics.Process
@@ -752,19 +752,19 @@ namespace Replay.ReplayExport.Core
         }
         static void UpdateStream()
         {
-            bool iotype = true;
+            bool pushingVideo = true;
             try
             {
                 // Pushes at most one framerate's worth of frames per call, then all queued audio.
                 for (int i = 0; _videoBuffer.TryDequeue(out var result) && i < _process.Video_Framerate; i++) _process.Video_Push(result);
                 // Marks the switch to audio so an IOException names the right stream.
-                iotype = false;
+                pushingVideo = false;
                 while (_audioBuffer.TryDequeue(out var data)) _process.Audio_Push(data);
             }
             catch (IOException ioe)
             {
                 _processException = true;
-                Starter.instance.Log.ERROR((iotype ? "Video FFmpeg: " : "Audio Ffmpeg: ") + ioe.Message);
+                Starter.instance.Log.ERROR((pushingVideo ? "Video FFmpeg: " : "Audio Ffmpeg: ") + ioe.Message);
             }
             catch (Exception e)
             {
@@ -781,8 +781,8 @@ namespace Replay.ReplayExport.Core
         /// </summary>
         class RenderRequest
         {
-            static readonly byte[][] buffers1 = new byte[16][];
-            static readonly bool[] buffers2 = new bool[16];
+            static readonly byte[][] frames = new byte[16][];
+            static readonly bool[] errors = new bool[16];
 
             static volatile int count = 0;
             static volatile int last = 0;
@@ -792,27 +792,27 @@ namespace Replay.ReplayExport.Core
             public RenderRequest() { curr = count; count++; }
             public void Request(AsyncGPUReadbackRequest req)
             {
-                bool flag = last != curr;
+                bool outOfOrder = last != curr;
                 int i = curr - last;
-                if (flag) // Debug
+                if (outOfOrder) // Debug
                     Starter.instance.Log.WARN("Render Frame Index " + curr + " sort error");
 
-                buffers1[i] = req.GetData<byte>(0).ToArray();
-                buffers2[i] = req.hasError;
-                int tmp;
+                frames[i] = req.GetData<byte>(0).ToArray();
+                errors[i] = req.hasError;
+                int delivered;
                 // Delivers the run of consecutive completed slots starting at the oldest pending
                 // one.
-                for (tmp = 0; buffers1[tmp] != null; tmp++)
+                for (delivered = 0; frames[delivered] != null; delivered++)
                 {
                     last++;
-                    global::Replay.ReplayExport.Core.ExportRender.Request(buffers2[tmp], buffers1[tmp]);
-                    buffers1[tmp] = null;
+                    ExportRender.Request(errors[delivered], frames[delivered]);
+                    frames[delivered] = null;
                 }
                 // Moves the slots still pending down by the number delivered, so slot 0 stays the
                 // one after the last delivered index.
-                Array.Copy(buffers1, tmp, buffers1, 0, buffers1.Length - tmp);
-                Array.Copy(buffers2, tmp, buffers2, 0, buffers2.Length - tmp);
-                Array.Clear(buffers1, buffers1.Length - tmp, tmp);
+                Array.Copy(frames, delivered, frames, 0, frames.Length - delivered);
+                Array.Copy(errors, delivered, errors, 0, errors.Length - delivered);
+                Array.Clear(frames, frames.Length - delivered, delivered);
             }
         }
     }

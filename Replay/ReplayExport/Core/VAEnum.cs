@@ -151,12 +151,12 @@ namespace Replay.ReplayExport.Core
             internal readonly VCodec[] vc;
             internal readonly VCodecType[] vct;
             internal readonly ACodec[] ac;
-            internal Support(Storage a_1, VCodec[] a_2, VCodecType[] a_3, ACodec[] a_4)
+            internal Support(Storage storage, VCodec[] vc, VCodecType[] vct, ACodec[] ac)
             {
-                this.storage = a_1;
-                this.vc = a_2;
-                this.vct = a_3;
-                this.ac = a_4;
+                this.storage = storage;
+                this.vc = vc;
+                this.vct = vct;
+                this.ac = ac;
             }
         }
         /// <summary>

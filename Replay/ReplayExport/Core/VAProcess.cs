@@ -319,10 +319,10 @@ namespace Replay.ReplayExport.Core
                                     Path.Combine(Video_FramePath, $"{index}.png"),
                                     FileMode.OpenOrCreate, FileAccess.ReadWrite , FileShare.Read , 32768 ))
                                 {
-                                    byte[] a1 = StbImage.StbPng.EncodeToMem(buffer, Video_Width , Video_Height);
-                                    if (a1 != null)
+                                    byte[] png = StbImage.StbPng.EncodeToMem(buffer, Video_Width , Video_Height);
+                                    if (png != null)
                                     {
-                                        writer.Write(a1, 0, a1.Length);
+                                        writer.Write(png, 0, png.Length);
                                     }
                                 }
                             });
@@ -391,15 +391,15 @@ namespace Replay.ReplayExport.Core
         }
         private void Video_Combine()
         {
-            StringBuilder a0 = new StringBuilder(136 * m_vindex.Item2);
+            StringBuilder concatList = new StringBuilder(136 * m_vindex.Item2);
             for (int i = 0; i < m_vindex.Item2; i++)
             {
                 // Quoted, so a path with spaces or backslashes is read as written; a quote inside is
                 // written '\'' as the concat list parser reads it.
-                a0.Append("file '" + Path.Combine(Video_StackPath , string.Format("{0}.mp4", i) ).Replace("'" , "'\\''") + "'\n");
+                concatList.Append("file '" + Path.Combine(Video_StackPath , string.Format("{0}.mp4", i) ).Replace("'" , "'\\''") + "'\n");
             }
 
-            File.WriteAllText( Video_StackFilePath, a0.ToString());
+            File.WriteAllText( Video_StackFilePath, concatList.ToString());
 
             m_vffmpeg = VAProcess.CreateProcess(Video_Args);
             m_vffmpeg.StandardInput.Close();

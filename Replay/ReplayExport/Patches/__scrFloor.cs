@@ -19,13 +19,13 @@ namespace Replay.ReplayExport.Patches
         {
             // Only plain call instructions to the getter are rewritten; any other use is passed
             // through unchanged.
-            var wtfupdate_a1 = typeof(Time).GetProperty("unscaledTime").GetGetMethod();
-            var wtfupdate_o1 = typeof(Time).GetProperty("time").GetGetMethod();
+            var unscaledTimeGetter = typeof(Time).GetProperty("unscaledTime").GetGetMethod();
+            var timeGetter = typeof(Time).GetProperty("time").GetGetMethod();
             foreach (var i in instructions)
             {
-                if (i.opcode == OpCodes.Call && i.operand as MethodInfo == wtfupdate_a1)
+                if (i.opcode == OpCodes.Call && i.operand as MethodInfo == unscaledTimeGetter)
                 {
-                    i.operand = wtfupdate_o1;
+                    i.operand = timeGetter;
                 }
                 yield return i;
             }
