@@ -144,8 +144,8 @@ namespace Replay.Replay.Core
             // The hit is due once the planet reaches or passes the target angle in its travel
             // direction.
             var angleRunOut = ctrl.isCW ? angle >= rad : angle <= rad; var isSeqIDEqual = ctrl.currentSeqID >= Current.Tile.SeqID;
-            var freeram = floor.freeroam && GetSafeList(1).SeqID == floor.seqID;
-            return angleRunOut && isSeqIDEqual && (freeram || StateClass.IsPlaying(StateClass.Current));
+            var isFreeroam = floor.freeroam && GetSafeList(1).SeqID == floor.seqID;
+            return angleRunOut && isSeqIDEqual && (isFreeroam || StateClass.IsPlaying(StateClass.Current));
         }
 
         internal static bool IsHitNow_B1()
@@ -173,8 +173,8 @@ namespace Replay.Replay.Core
                 Current.Info.EndTile > ctrl.currentSeqID && Current.Info.Tiles.Length < Current.TileIndex) return false;
             if (ctrl.currentState != States.PlayerControl || !StateClass.IsPlay_Official(StateClass.Current) && !StateClass.IsPlay_Workshop(StateClass.Current))
                 if (ctrl.currentState != States.Idle || !StateClass.IsPlay_LevelEditor(StateClass.Current)) return false;
-            var floor = ctrl.currFloor; var freeram = floor.freeroam && GetSafeList(1).SeqID == floor.seqID;
-            return freeram || StateClass.IsPlay_LevelEditor(StateClass.Current);
+            var floor = ctrl.currFloor; var isFreeroam = floor.freeroam && GetSafeList(1).SeqID == floor.seqID;
+            return isFreeroam || StateClass.IsPlay_LevelEditor(StateClass.Current);
         }
 
         /// <summary>
@@ -212,22 +212,22 @@ namespace Replay.Replay.Core
             } else if (planetColor == PlanetRenderer.rainbowColor) {
                 planet.planetRenderer.EnableCustomColor(); planet.planetRenderer.SetRainbow(true);
             } else if (planetColor == Color.red || planetColor == Color.blue) {
-                var isRed = planetColor == Color.red ? 0 : 1;
-                planet.planetRenderer.DisableCustomColor(planet.isRed, isRed);
+                var colorIndex = planetColor == Color.red ? 0 : 1;
+                planet.planetRenderer.DisableCustomColor(planet.isRed, colorIndex);
             } else {
                 // Trans and nonbinary colours map to fixed body colours with a white or black
                 // tail; any other colour is used for both.
-                planet.planetRenderer.EnableCustomColor(); var (col0, col1) = (planetColor, planetColor);
+                planet.planetRenderer.EnableCustomColor(); var (bodyColor, tailColor) = (planetColor, planetColor);
                 if (planetColor == PlanetRenderer.transBlueColor) {
-                    col0 = new Color(0.3607843f, 0.7882353f, 0.9294118f); col1 = Color.white;
+                    bodyColor = new Color(0.3607843f, 0.7882353f, 0.9294118f); tailColor = Color.white;
                 } else if (planetColor == PlanetRenderer.transPinkColor) {
-                    col0 = new Color(0.9568627f, 0.6431373f, 0.7098039f); col1 = Color.white;
+                    bodyColor = new Color(0.9568627f, 0.6431373f, 0.7098039f); tailColor = Color.white;
                 } else if (planetColor == PlanetRenderer.nbYellowColor) {
-                    col0 = new Color(0.996f, 0.953f, 0.18f); col1 = Color.white;
+                    bodyColor = new Color(0.996f, 0.953f, 0.18f); tailColor = Color.white;
                 } else if (planetColor == PlanetRenderer.nbPurpleColor) {
-                    col0 = new Color(0.612f, 0.345f, 0.82f); col1 = Color.black;
+                    bodyColor = new Color(0.612f, 0.345f, 0.82f); tailColor = Color.black;
                 }
-                planet.planetRenderer.SetPlanetColor(col0); planet.planetRenderer.SetTailColor(col1);
+                planet.planetRenderer.SetPlanetColor(bodyColor); planet.planetRenderer.SetTailColor(tailColor);
             } scrLogoText.instance?.UpdateColors();
         }
 
@@ -240,11 +240,11 @@ namespace Replay.Replay.Core
             if (!ctrl.currFloor.midSpin) { double rad = GetAngle();
                 ctrl.chosenPlanet.angle = ctrl.chosenPlanet.cachedAngle = rad;
             } if (Config.ShowInputTiming && CanGet(Current.Info.Tiles.Length, index + 50))
-                if (!BallBorders.ContainsKey(index + 50)) { var future_1 = Current.Info.Tiles[index + 50];
-                    var border_0 = BallBorder.Create(future_1.HitTiming, future_1.HitMargin, 1);
-                    BallBorders[index + 50] = border_0;
+                if (!BallBorders.ContainsKey(index + 50)) { var futureTile = Current.Info.Tiles[index + 50];
+                    var futureBorder = BallBorder.Create(futureTile.HitTiming, futureTile.HitMargin, 1);
+                    BallBorders[index + 50] = futureBorder;
                 } if (Config.ShowInputTiming && CanGet(Current.Info.Tiles.Length, index - 50)
-                && BallBorders.TryGetValue(index - 50, out var border_1)) border_1.gameObject.SetActive(false);
+                && BallBorders.TryGetValue(index - 50, out var passedBorder)) passedBorder.gameObject.SetActive(false);
             if (!Current.Info.IsOfficialLevel) {
                 scnEditor.instance.buttonNoFail.GetComponent<Image>().color = tile.NoFailMode ? Color.white : Color.gray;
             } ctrl.noFail = tile.NoFailMode; ctrl.noFailInfiniteMargin = tile.NoFailHit; RDC.data.auto = tile.AutoMode;
@@ -259,19 +259,19 @@ namespace Replay.Replay.Core
             if (!(scrVfx.instance is null)) scrVfx.instance.enabled = false;
             if (!(scrVfxPlus.instance is null)) {
                 if (kill) { scrVfxPlus.instance.enabled = false; scrVfxPlus.instance.Reset(); }
-                else foreach (var effect in scrVfxPlus.instance.effects) { bool flag = false;
+                else foreach (var effect in scrVfxPlus.instance.effects) { bool isScreenEffect = false;
                     switch (effect.GetType().ToString()) {
                         case "ffxBloomPlus": case "ffxFlashPlus": case "ffxSetFilterPlus":
                         case "ffxHallOfMirrorsPlus": case "ffxFlash": case "ffxShakeScreenPlus":
-                        case "ffxScreenScrollPlus": case "ffxScreenTilePlus": flag = true; break;
-                    } if (flag) effect.triggered = true;
+                        case "ffxScreenScrollPlus": case "ffxScreenTilePlus": isScreenEffect = true; break;
+                    } if (isScreenEffect) effect.triggered = true;
                 }
                 scrCamera.instance.camobj.clearFlags = CameraClearFlags.Depth;
                 // Every camera script except the core camera components is turned off.
                 foreach (var cameraComponent in scrCamera.instance.camobj.gameObject.GetComponents<MonoBehaviour>()) { var type = cameraComponent.ToString();
-                    var flag = type == "Camera (UnityEngine.Transform)" || type == "Camera (UnityEngine.Camera)"
+                    var isCoreComponent = type == "Camera (UnityEngine.Transform)" || type == "Camera (UnityEngine.Camera)"
                             || type == "Camera (UnityEngine.AudioListener)" || type == "Camera (scrCamera)";
-                    if (!flag) cameraComponent.enabled = false;
+                    if (!isCoreComponent) cameraComponent.enabled = false;
                 }
             } if (!(scrCamera.instance is null)) { scrCamera.instance.enabled = true;
                 scrCamera.instance.Bgcamstatic.enabled = true;

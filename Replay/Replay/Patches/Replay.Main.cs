@@ -245,12 +245,12 @@ namespace Replay.Replay.Patches
                     {
                         Var.Camera_LastRotate = scrCamera.instance.transform.localEulerAngles;
                         Var.Camera_LastZoom = scrCamera.instance.zoomSize;
-                        var moveTwen = typeof(ffxCameraPlus).GetField("moveTween", HarmonyLib.AccessTools.all);
+                        var moveTween = typeof(ffxCameraPlus).GetField("moveTween", HarmonyLib.AccessTools.all);
                         var rotTween = typeof(ffxCameraPlus).GetField("rotationTween", HarmonyLib.AccessTools.all);
                         var zoomTween = typeof(ffxCameraPlus).GetField("zoomTween", HarmonyLib.AccessTools.all);
                         // The tween fields are read as static fields; if a field cannot be found
                         // or holds no tween, the null checks turn the Kill calls into no-ops.
-                        var tween1 = moveTwen?.GetValue(null) as DG.Tweening.Tween;
+                        var tween1 = moveTween?.GetValue(null) as DG.Tweening.Tween;
                         var tween2 = rotTween?.GetValue(null) as DG.Tweening.Tween;
                         var tween3 = zoomTween?.GetValue(null) as DG.Tweening.Tween;
                         tween1?.Kill();

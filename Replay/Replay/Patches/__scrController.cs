@@ -156,7 +156,7 @@ namespace Replay.Replay.Patches
         {
             // Replayed hits are judged by their recorded margin; tiles recorded in auto mode
             // always count as Perfect.
-            if (!IsPlaying || !ReplayHit) return; var Res = Current.Tile; __result = Res.AutoMode ? HitMargin.Perfect : Res.HitMargin;
+            if (!IsPlaying || !ReplayHit) return; var tile = Current.Tile; __result = tile.AutoMode ? HitMargin.Perfect : tile.HitMargin;
         }
     }
 

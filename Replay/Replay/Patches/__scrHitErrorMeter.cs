@@ -14,10 +14,10 @@ namespace Replay.Replay.Patches
             var trans = __instance.wrapperRectTransform;
             // Keeps a reference for other replay UI code.
             Var.ErrorMeter = trans;
-            var vv = trans.anchoredPosition;
+            var position = trans.anchoredPosition;
             // The offset is added to the current y, so the meter moves again on each layout
             // update.
-            trans.anchoredPosition = new Vector2(0, vv.y + 100);
+            trans.anchoredPosition = new Vector2(0, position.y + 100);
         }
     }
 }
