@@ -368,9 +368,9 @@ namespace Replay
 
         public static bool BigButton(string name)
         {
-            bool flag = GUIL.ButtonLarge((' ' + name + ' '));
+            bool clicked = GUIL.ButtonLarge((' ' + name + ' '));
             GUIL.SpaceChar(1);
-            return flag;
+            return clicked;
         }
 
         /// <summary>
@@ -379,10 +379,10 @@ namespace Replay
         /// </summary>
         internal static int __GetLength(this string name)
         {
-            int num = 0;
+            int width = 0;
             foreach (var ch in name)
-                num += ch > 255 ? 2 : 1;
-            return num;
+                width += ch > 255 ? 2 : 1;
+            return width;
         }
 
 

@@ -242,10 +242,10 @@ namespace Replay._Core
                     StartTime += GT.I_Tick() - O_PauseTime;
                 }
                 var key = Replay.Var.Current.Key;
-                long T = key.Time - O_StartTime;
+                long keyTime = key.Time - O_StartTime;
 
                 // The key is not yet due, so the cursor stays on it for the next call.
-                if (O_RunningTime < (StartTime + T - O_KeyOffset) / O_Multiply) return;
+                if (O_RunningTime < (StartTime + keyTime - O_KeyOffset) / O_Multiply) return;
 
                 var kc = key.Key.ConvertFormsKey(false);
                 // Plus is sent as Equals.

@@ -107,17 +107,17 @@ namespace Replay._Core
         /// </summary>
         public static void RegisterExtension()
         {
-            string p0 = Path.GetFullPath(".") + "\\steam_appid.txt";
-            if(!File.Exists(p0)) //Steam App ID
+            string appIdPath = Path.GetFullPath(".") + "\\steam_appid.txt";
+            if(!File.Exists(appIdPath)) //Steam App ID
             {
-                using StreamWriter file = File.CreateText(p0);
+                using StreamWriter file = File.CreateText(appIdPath);
                 file.WriteLine("STEAM_APP_ID");
             }
 
-            string p1 = Path.GetFullPath(".") + "\\runner.bat";
-            if (!File.Exists(p1))
+            string runnerPath = Path.GetFullPath(".") + "\\runner.bat";
+            if (!File.Exists(runnerPath))
             {
-                using StreamWriter file = File.CreateText(p1);
+                using StreamWriter file = File.CreateText(runnerPath);
                 file.WriteLine("cd " + Path.GetFullPath("."));
                 // start /b with an empty title runs the game exe from its folder.
                 file.WriteLine("start /d \"" + Path.GetFullPath(".") + "\" /b \"\" \"" + Path.GetFullPath(".") + "\\" + Application.productName + ".exe\" %1");
@@ -127,7 +127,7 @@ namespace Replay._Core
                 ReplayGZipFile,
                 "replay",
                 "ADOFAI Replay GZip File",
-                p1,
+                runnerPath,
                 Path.GetFullPath(".") + "\\" + Application.productName + ".exe");
 
 
@@ -135,7 +135,7 @@ namespace Replay._Core
                 ReplayBinaryPackage,
                 "replay package",
                 "ADOFAI Replay Binary Package",
-                p1,
+                runnerPath,
                 Path.GetFullPath(".") + "\\" + Application.productName + ".exe");
         }
 

@@ -17,17 +17,17 @@ namespace Replay._Core.SaveLoad
         /// stable across runtimes, so ids may differ between environments.
         /// </summary>
         public static int GetId(ReplayInfo rpl)
-            => ((rpl.LevelPath.GetHashCode())).ToString().GetHashCode() +
-               ((rpl.PathDataHash.ToString()).GetHashCode()) +
-               ((rpl.PreviewImagePath.GetHashCode()).ToString().GetHashCode());
+            => rpl.LevelPath.GetHashCode().ToString().GetHashCode() +
+               rpl.PathDataHash.ToString().GetHashCode() +
+               rpl.PreviewImagePath.GetHashCode().ToString().GetHashCode();
 
         /// <summary>
         /// Same formula as GetId(ReplayInfo), with the three values passed in directly.
         /// </summary>
-        public static int GetId(string p_1, int p_2, string p_3)
-            => ((p_1.GetHashCode())).ToString().GetHashCode() +
-               ((p_2.ToString()).GetHashCode()) +
-               ( (p_3.GetHashCode()).ToString().GetHashCode());
+        public static int GetId(string levelPath, int pathDataHash, string previewImagePath)
+            => levelPath.GetHashCode().ToString().GetHashCode() +
+               pathDataHash.ToString().GetHashCode() +
+               previewImagePath.GetHashCode().ToString().GetHashCode();
 
         public static void Save(ReplayInfo rpl, string name)
         {
