@@ -330,18 +330,18 @@ namespace Replay.ReplayExport.Core
         {
             var camy = ADOBase.controller.camy;
             // 更新渲染界面大小
-            float size0 = camy.Overlaycam.orthographicSize * 2;
+            float quadHeight = camy.Overlaycam.orthographicSize * 2;
             // Fits the preview quad to the viewport at the video aspect ratio; with 1920x1080
             // video and a 9.6-high view the width is 17.07, shrunk if the viewport is narrower.
-            float width0 = size0 * ExportRender.Content.Video_Width / ExportRender.Content.Video_Height;
+            float quadWidth = quadHeight * ExportRender.Content.Video_Width / ExportRender.Content.Video_Height;
             var viewportRect = camy.Overlaycam.pixelRect;
-            float size1 = size0 * viewportRect.width / viewportRect.height;
-            if (size1 < width0)
+            float viewWidth = quadHeight * viewportRect.width / viewportRect.height;
+            if (viewWidth < quadWidth)
             {
-                width0 = size1;
-                size0 = width0 * ExportRender.Content.Video_Height / ExportRender.Content.Video_Width;
+                quadWidth = viewWidth;
+                quadHeight = quadWidth * ExportRender.Content.Video_Height / ExportRender.Content.Video_Width;
             }
-            camy.quad.transform.localScale = new Vector3(width0, size0, 1);
+            camy.quad.transform.localScale = new Vector3(quadWidth, quadHeight, 1);
             ExportRender.Update();
         }
 
