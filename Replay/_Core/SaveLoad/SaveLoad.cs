@@ -17,17 +17,17 @@ namespace Replay._Core.SaveLoad
         /// stable across runtimes, so ids may differ between environments.
         /// </summary>
         public static int GetId(ReplayInfo rpl)
-            => ((rpl.LevelPath.GetHashCode())).ToString().GetHashCode() +
-               ((rpl.PathDataHash.ToString()).GetHashCode()) +
-               ((rpl.PreviewImagePath.GetHashCode()).ToString().GetHashCode());
+            => rpl.LevelPath.GetHashCode().ToString().GetHashCode() +
+               rpl.PathDataHash.ToString().GetHashCode() +
+               rpl.PreviewImagePath.GetHashCode().ToString().GetHashCode();
 
         /// <summary>
         /// Same formula as GetId(ReplayInfo), with the three values passed in directly.
         /// </summary>
-        public static int GetId(string p_1, int p_2, string p_3)
-            => ((p_1.GetHashCode())).ToString().GetHashCode() +
-               ((p_2.ToString()).GetHashCode()) +
-               ( (p_3.GetHashCode()).ToString().GetHashCode());
+        public static int GetId(string levelPath, int pathDataHash, string previewImagePath)
+            => levelPath.GetHashCode().ToString().GetHashCode() +
+               pathDataHash.ToString().GetHashCode() +
+               previewImagePath.GetHashCode().ToString().GetHashCode();
 
         public static void Save(ReplayInfo rpl, string name)
         {
@@ -39,7 +39,6 @@ namespace Replay._Core.SaveLoad
                 // Creates the save folder before the file is written into it.
                 p.CreateDirectory();
                 p.AddEnd(name);
-                System.IO.Path.Combine((string)Config.SavePath, name);
 
                 var myDumps = rpl.Dump();
                 using (var ms = new MemoryStream())
